@@ -1,0 +1,11 @@
+namespace ElraTia.Enums
+{
+    /// <summary>
+    /// Selects the platform prefix of the VersionCode header.
+    /// </summary>
+    public enum EnumOSType
+    {
+        Android,
+        iOS
+    }
+}

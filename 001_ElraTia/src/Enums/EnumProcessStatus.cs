@@ -1,0 +1,50 @@
+namespace ElraTia.Enums
+{
+    /// <summary>
+    /// Steps of a recording session; values are ordinal from zero, so inserting members shifts any
+    /// stored numbers.
+    /// </summary>
+    public enum EnumProcessStatus
+    {
+        LikenessReleaseAccepted,
+        TakingPicture,
+        ReviewingPicture,
+        PictureAccepted,
+        ReviewingQuestions,
+        RecordingVideo,
+        ReviewingVideo,
+        VideoAccepted,
+        UploadStarted,
+        UploadFinished,
+        Finished,
+        LikenessReleaseDeclined,
+        UploadCancelled,
+        UploadPaused,
+        UploadError,
+        UploadSetUp
+    }
+
+    public static class EnumProcessStatusExtenstions
+    {
+        /// <summary>
+        /// Only upload states have a label; every other status gives an empty string.
+        /// </summary>
+        public static string ToDisplayString(this EnumProcessStatus status)
+        {
+            switch (status)
+            {
+                case EnumProcessStatus.UploadSetUp:
+                return "Processing";
+                case EnumProcessStatus.UploadStarted:
+                return "Uploading";
+                case EnumProcessStatus.UploadCancelled:
+                return "Canceled";
+                case EnumProcessStatus.UploadPaused:
+                return "Paused";
+                case EnumProcessStatus.UploadError:
+                return "Error";
+            }
+            return string.Empty;
+        }
+    }
+}
