@@ -21,7 +21,12 @@ namespace ElraTia.Enums
         UploadCancelled,
         UploadPaused,
         UploadError,
-        UploadSetUp
+        UploadSetUp,
+        UploadDoesNotExistInRallaTix,
+        Confirmed,
+        Started,
+        Unknown,
+        UploadDeleted
     }
 
     public static class EnumProcessStatusExtenstions

@@ -16,6 +16,11 @@ namespace ElraTia.Enums
         Paused,
         Error,
         Finished,
-        Canceled
+        Canceled,
+        Created,
+        Pending,
+        UploadInProgress,
+        Success,
+        Complete
     }
 }

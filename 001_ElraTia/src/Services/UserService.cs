@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using ElraTia.Models;
-using ElraTia.Util;
 using ElraTia.Includes.Classes;
 using ElraTia.Services.Interfaces;
 

@@ -21,13 +21,13 @@ namespace ElraTia.Includes.Classes
         public static string PRIVACY_POLICY_URL { get { return "https://company.example/policies/#privacypolicy"; } }
         public static string TERMS_OF_SERVICE_URL { get { return "https://company.example/policies/#termsofservice"; } }
 
-		public static string AMBASSADOR_WS_URL { get { return "https://ambassadorws.company.example/api/v2"; } }
-        public static string RALLATIX_WS_URL { get { return "https://rallatixws.company.example/api"; } }
+		public static string AMBASSADOR_WS_URL { get { return System.Environment.GetEnvironmentVariable("AMBASSADOR_WS_URL") ?? "https://ambassadorws.company.example/api/v2"; } }
+        public static string RALLATIX_WS_URL { get { return System.Environment.GetEnvironmentVariable("RALLATIX_WS_URL") ?? "https://rallatixws.company.example/api"; } }
 
         //Standard upload URL
-        public static string RALLATIX_WS_UPLOAD_URL { get { return "https://rallatixws.company.example/standardUploads/"; } }
+        public static string RALLATIX_WS_UPLOAD_URL { get { return System.Environment.GetEnvironmentVariable("RALLATIX_WS_UPLOAD_URL") ?? "https://rallatixws.company.example/standardUploads/"; } }
 
         //Resumable upload URL
-        public static string RALLATIX_WS_RESUMABLE_UPLOAD_URL { get { return "https://rallatixws.company.example/uploads/"; } }
+        public static string RALLATIX_WS_RESUMABLE_UPLOAD_URL { get { return System.Environment.GetEnvironmentVariable("RALLATIX_WS_RESUMABLE_UPLOAD_URL") ?? "https://rallatixws.company.example/uploads/"; } }
     }
 }
