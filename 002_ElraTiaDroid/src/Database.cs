@@ -98,7 +98,7 @@ namespace ElraTia.Droid
             // Opened once and reused. FullMutex serializes calls from the upload thread and the
             // UI.
             get => _connection ?? (_connection = new SQLite.SQLiteConnection(Path,
-                SQLite.SQLiteOpenFlags.ReadWrite | SQLite.SQLiteOpenFlags.Create | SQLite.SQLiteOpenFlags.FullMutex, true, null));
+                SQLite.SQLiteOpenFlags.ReadWrite | SQLite.SQLiteOpenFlags.Create | SQLite.SQLiteOpenFlags.FullMutex, true));
         }
     }
 

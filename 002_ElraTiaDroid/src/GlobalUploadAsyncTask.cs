@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.App;
 using Android.OS;
+using Android.Runtime;
 using Android.Widget;
 using Unity;
 using ElraTia.Droid.Clients;
@@ -17,13 +19,23 @@ namespace ElraTia.Droid
     /// Holds the upload queue for the whole process. At most one task is in the running slot; the
     /// rest wait in CurrentUploads.
     /// </summary>
+    [Application]
     public class GlobalUploadAsyncTask : Application
     {
         static GlobalUploadAsyncTask _globalTask;
         public static IList<UploadVideoAsyncTask> CurrentUploads = new List<UploadVideoAsyncTask>();
         static UploadVideoAsyncTask _currentlyRunningTask;
-        static readonly UploadGateway UploadGateway = App.Container.Resolve<UploadGateway>() as UploadGateway;
-        static DeviceService DeviceService = App.Container.Resolve<DeviceService>() as DeviceService;
+        // Resolved on first use: App.Container exists only once OnCreate has run App.Initialize.
+        static readonly Lazy<UploadGateway> _uploadGateway = new Lazy<UploadGateway>(() => App.Container.Resolve<UploadGateway>() as UploadGateway);
+        static readonly Lazy<DeviceService> _deviceService = new Lazy<DeviceService>(() => App.Container.Resolve<DeviceService>() as DeviceService);
+        static UploadGateway UploadGateway => _uploadGateway.Value;
+        static DeviceService DeviceService => _deviceService.Value;
+
+        // Android creates the application through this constructor.
+        public GlobalUploadAsyncTask(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+
         public static GlobalUploadAsyncTask GetInstance()
         {
             // Null until Android has called OnCreate.
@@ -32,6 +44,8 @@ namespace ElraTia.Droid
 
         public override void OnCreate()
         {
+            // The container must exist before any screen or upload resolves a service.
+            App.Initialize(EnumOSType.Android, PackageManager.GetPackageInfo(PackageName, 0).VersionName);
             base.OnCreate();
             _globalTask = this;
         }

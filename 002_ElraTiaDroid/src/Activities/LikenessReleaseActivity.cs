@@ -326,17 +326,17 @@ namespace ElraTia.Droid.Activities
 					upload.PictureSize = 0L;
 					upload.VideoSize = 0L;
 
-					// Paths are built with a backslash separator between folder and file name,
-					// plus a fixed .mp4 or .jpg extension.
-					var videoExists = System.IO.File.Exists(App.VideoPath + @"\" + upload.FileName + ".mp4");
+					// Paths are built with a "/" separator between folder and file name, plus a
+					// fixed .mp4 or .jpg extension.
+					var videoExists = System.IO.File.Exists(App.VideoPath + "/" + upload.FileName + ".mp4");
 					if (videoExists)
 					{
-						System.IO.File.Delete(App.VideoPath + @"\" + upload.FileName + ".mp4");
+						System.IO.File.Delete(App.VideoPath + "/" + upload.FileName + ".mp4");
 					}
-					var pictureExists = System.IO.File.Exists(App.PicturePath + @"\" + upload.FileName + ".jpg");
+					var pictureExists = System.IO.File.Exists(App.PicturePath + "/" + upload.FileName + ".jpg");
 					if (pictureExists)
 					{
-						System.IO.File.Delete(App.PicturePath + @"\" + upload.FileName + ".jpg");
+						System.IO.File.Delete(App.PicturePath + "/" + upload.FileName + ".jpg");
 					}
 					_uploadGateway.Update(upload, Database.Connection);
 				}

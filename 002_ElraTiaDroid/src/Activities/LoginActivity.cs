@@ -5,17 +5,19 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using System.Threading.Tasks;
+using Unity;
+using ElraTia.Clients;
 using ElraTia.Clients.Interfaces;
 using ElraTia.Dtos;
 using ElraTia.Droid.Extensions;
 using ElraTia.Droid.Handlers;
 using ElraTia.Droid.Helpers;
+using ElraTia.Droid.Listeners;
 using ElraTia.Droid.Services;
 using ElraTia.Includes.Classes;
 using ElraTia.Services.Interfaces;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
-using Plugin.Connectivity;
 
 namespace ElraTia.Droid.Activities
 {
@@ -42,6 +44,34 @@ namespace ElraTia.Droid.Activities
         #endregion
 
         #region Public Methods
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            SetContentView(Resource.Layout.activity_login);
+
+            _userService = App.Container.Resolve<IUserService>();
+            _userWebClient = new UserWebClient();
+            _deviceService = App.Container.Resolve(typeof(DeviceService)) as DeviceService;
+
+            _etUsername = FindViewById<EditText>(Resource.Id.etUsername);
+            _etPassword = FindViewById<EditText>(Resource.Id.etPassword);
+            _tvLoginErrorMessage = FindViewById<TextView>(Resource.Id.tvLoginErrorMessage);
+            _btnLogin = FindViewById<Button>(Resource.Id.btnLogin);
+            _btnPrivacy = FindViewById<Button>(Resource.Id.btnPrivacy);
+            _btnTermsOfService = FindViewById<Button>(Resource.Id.btnTermsOfService);
+            _btnCoworkerLogin = FindViewById<Button>(Resource.Id.btnCoworkerLogin);
+
+            _btnLogin.Click += LoginButtonClicked;
+            _btnPrivacy.Click += BtnPrivacyOnClick;
+            _btnTermsOfService.Click += BtnTermsOfServiceOnClick;
+            _btnCoworkerLogin.Click += BtnCoworkerLoginOnClick;
+
+            // The handler hides the navigation bar after focus changes; the listener hides it again
+            // whenever the system shows it.
+            _handler = new ImmersiveHandler(Window, false);
+            Window.DecorView.SetOnSystemUiVisibilityChangeListener(new SystemUiVisibilityChangeListener(Window, false));
+        }
+
         // This needs to be overriden in order for the immersive handler to work properly.
         public override void OnWindowFocusChanged(bool hasFocus)
         {

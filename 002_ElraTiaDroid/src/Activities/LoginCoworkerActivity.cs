@@ -5,10 +5,12 @@ using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using Unity;
+using ElraTia.Clients;
 using ElraTia.Clients.Interfaces;
 using ElraTia.Droid.Extensions;
 using ElraTia.Droid.Handlers;
 using ElraTia.Droid.Helpers;
+using ElraTia.Droid.Listeners;
 using ElraTia.Droid.Services;
 using ElraTia.Dtos;
 using ElraTia.Includes.Classes;
@@ -38,6 +40,27 @@ namespace ElraTia.Droid.Activities
 		private IUserService _userService;
 		private IUserWebClient _userWebClient;
 		private IDeviceService _deviceService;
+
+		protected override void OnCreate(Bundle savedInstanceState)
+		{
+			base.OnCreate(savedInstanceState);
+			this.SetContentView(Resource.Layout.activity_login_coworker);
+
+			this._userService = App.Container.Resolve<IUserService>();
+			this._userWebClient = new UserWebClient();
+			this._deviceService = App.Container.Resolve(typeof(DeviceService)) as DeviceService;
+
+			this.FindViews();
+			this._btnCoworkerLogin.Click += this.CoworkerLoginClicked;
+			this._btnCoworkerPrivacy.Click += this.CoworkerPrivacyClicked;
+			this._btnCoworkerTermsOfService.Click += this.CoworkerTermsOfServiceClicked;
+			this._btnAmbassadorLogin.Click += this.AmbassadorLoginClicked;
+
+			// The handler hides the navigation bar after focus changes; the listener hides it
+			// again whenever the system shows it.
+			this._handler = new ImmersiveHandler(this.Window, false);
+			this.Window.DecorView.SetOnSystemUiVisibilityChangeListener(new SystemUiVisibilityChangeListener(this.Window, false));
+		}
 
 		public override void OnWindowFocusChanged(bool hasFocus)
 		{
@@ -164,7 +187,7 @@ namespace ElraTia.Droid.Activities
 				App.UserName = dto.Username;
 				App.Token = dto.Token;
 				// The user type is always set to Coworker here, whatever the service returns.
-				App.UserTypeId = (int)Enums.EnumUserTypeId.Coworker;
+				App.UserTypeId = (int)ElraTia.Enums.EnumUserTypeId.Coworker;
 				AppCenter.SetUserId(dto.UserId.ToString());
 				var properties = new CustomProperties();
 				properties.Set("UserName", dto.Username);

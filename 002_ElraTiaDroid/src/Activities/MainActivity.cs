@@ -26,7 +26,6 @@ using ElraTia.Services.Interfaces;
 using Exception = System.Exception;
 using ElraTia.Enums;
 using ElraTia.Models;
-using Plugin.Connectivity;
 using Environment = Android.OS.Environment;
 using Android.Views.Animations;
 using ApplicationInfo = Android.Content.PM.ApplicationInfo;

@@ -15,7 +15,6 @@ using ElraTia.Gateways;
 using ElraTia.Includes.Classes;
 using ElraTia.Models;
 using Microsoft.AppCenter.Analytics;
-using Plugin.Connectivity;
 
 namespace ElraTia.Droid.Activities
 {

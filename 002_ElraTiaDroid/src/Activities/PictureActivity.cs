@@ -21,7 +21,6 @@ using Build = Android.OS.Build;
 using Camera = Android.Hardware.Camera;
 using ElraTia.Includes.Classes;
 using Microsoft.AppCenter.Analytics;
-using Plugin.Connectivity;
 
 namespace ElraTia.Droid.Activities
 

@@ -5,7 +5,6 @@ using Android.OS;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using ElraTia.Droid.Models;
 using ElraTia.Droid.Extensions;
 
 namespace ElraTia.Droid.Activities

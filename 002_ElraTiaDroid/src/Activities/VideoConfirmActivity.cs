@@ -9,7 +9,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Microsoft.AppCenter.Analytics;
-using Plugin.Connectivity;
 using Unity;
 using ElraTia.Droid.Clients;
 using ElraTia.Droid.Customs.Views;

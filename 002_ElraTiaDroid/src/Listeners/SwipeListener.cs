@@ -2,7 +2,6 @@ using System;
 using Android;
 using Android.Content;
 using Android.Views;
-using ElraTia.Droid.Includes.Classes;
 using Math = System.Math;
 
 namespace ElraTia.Droid.Listeners

@@ -6,17 +6,15 @@ using Android.Media;
 using Android.OS;
 using Android.Util;
 using AndroidX.Core.App;
-using Database = ElraTia.Droid.Includes.Classes.Database;
+using Database = ElraTia.Droid.Database;
 using TusClient = ElraTia.Droid.Clients.TusClient;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter.Analytics;
 using ElraTia.Droid.Clients;
-using ElraTia.Droid.Includes.Helpers;
 using ElraTia.Includes.Classes;
 using ElraTia.Models;
 using ElraTia.Enums;
 using ElraTia.Gateways;
-using ElraTia.Repository;
 
 namespace ElraTia.Droid.Services
 {

@@ -15,7 +15,6 @@ using Java.Util;
 using Java.Util.Concurrent;
 using ElraTia.Droid.Activities;
 using ElraTia.Droid.Handlers;
-using ElraTia.Droid.Includes.Classes;
 using ElraTia.Droid.Services.Interfaces;
 using Camera = Android.Hardware.Camera;
 

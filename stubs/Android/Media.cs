@@ -1,0 +1,236 @@
+// Stand-in for the Android platform (Mono.Android bindings): Android.Media (recorder, player,
+// camcorder profiles, image reader, thumbnails) and Android.Provider. The clips are the device's MP4.
+using System;
+using System.Collections.Generic;
+using Android.Content;
+using Android.Graphics;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using AndroidDevice;
+
+namespace Android.Provider
+{
+    public enum ThumbnailKind { MiniKind = 1, FullScreenKind = 2, MicroKind = 3 }
+}
+
+namespace Android.Media.Session
+{
+    /// <summary>Present because the app imports the namespace; nothing calls it.</summary>
+    public sealed class MediaSession : Java.Lang.Object { }
+}
+
+namespace Android.Media
+{
+    public enum VideoSource { Default = 0, Camera = 1, Surface = 2 }
+
+    public enum AudioSource { Default = 0, Mic = 1, Camcorder = 5 }
+
+    public enum VideoEncoder { Default = 0, H263 = 1, H264 = 2 }
+
+    public enum Stream { Music = 3 }
+
+    public enum CamcorderQuality { Low = 0, High = 1, Q480p = 4, Q720p = 5, Q1080p = 6 }
+
+    public class CamcorderProfile : Java.Lang.Object
+    {
+
+        /// <summary>The front camera ("1") has a 720p profile only when the device says so.</summary>
+        public static bool HasProfile(int cameraId, CamcorderQuality quality) =>
+            cameraId != 1 || quality != CamcorderQuality.Q720p || Device.Current.Hd;
+
+        public static CamcorderProfile Get(int cameraId, CamcorderQuality quality) =>
+            HasProfile(cameraId, quality) ? new CamcorderProfile() : null;
+    }
+
+    /// <summary>Keeps Android's order: Prepare needs an output file, Start needs Prepare, Stop needs Start.</summary>
+    public class MediaRecorder : Java.Lang.Object
+    {
+        string _output;
+        bool _prepared, _recording;
+
+        public void SetCamera(Android.Hardware.Camera c) { }
+        public void SetOrientationHint(int degrees) { }
+        public void SetVideoSource(VideoSource videoSource) { }
+        public void SetAudioSource(AudioSource audioSource) { }
+        public void SetVideoEncoder(VideoEncoder videoEncoder) { }
+        public void SetProfile(CamcorderProfile profile) { }
+        public void SetPreviewDisplay(Surface sv) { }
+        public void SetMaxDuration(int maxDurationMs) { }
+        public void SetOutputFile(string path) => _output = path;
+
+        public void Prepare()
+        {
+            if (_output == null) throw new Java.Lang.IllegalStateException("No output file set");
+            _prepared = true;
+        }
+
+        public void Start()
+        {
+            if (!_prepared || _recording) throw new Java.Lang.IllegalStateException("start called in an invalid state");
+            _recording = true;
+        }
+
+        /// <summary>Writes the clip the camera saw to the output file.</summary>
+        public void Stop()
+        {
+            if (!_recording) throw new Java.Lang.IllegalStateException("stop called in an invalid state");
+            _recording = _prepared = false;
+            System.IO.File.WriteAllBytes(_output, Device.Current.VideoBytes());
+        }
+
+        public void Release() => _recording = _prepared = false;
+    }
+
+    public class AudioAttributes : Java.Lang.Object
+    {
+        public class Builder : Java.Lang.Object
+        {
+            public Builder SetLegacyStreamType(Stream streamType) => this;
+            public AudioAttributes Build() => new AudioAttributes();
+        }
+    }
+
+    /// <summary>Plays a clip for its length (read from the MP4); Completion follows on the creating thread's looper.</summary>
+    public class MediaPlayer : Java.Lang.Object
+    {
+        readonly Handler _handler = new Handler();
+        string _path;
+        bool _prepared;
+        int _position, _run;
+        long _startedAt;
+        IOnPreparedListener _preparedListener;
+
+        public event EventHandler Completion;
+        public event EventHandler Prepared;
+
+        public bool IsPlaying { get; private set; }
+        public int Duration { get; private set; } = -1;
+
+        /// <summary>A prepared player for the clip, or null when it cannot be read.</summary>
+        public static MediaPlayer Create(Context context, Android.Net.Uri uri)
+        {
+            var player = new MediaPlayer();
+            player.SetDataSource(context, uri);
+            return player.Load() ? player : null;
+        }
+
+        public void SetDataSource(Context context, Android.Net.Uri uri) => _path = uri.ToString();
+        public void SetDisplay(ISurfaceHolder sh) { }
+        public void SetAudioAttributes(AudioAttributes attributes) { }
+        public void SetScreenOnWhilePlaying(bool screenOn) { }
+        public void SetOnPreparedListener(IOnPreparedListener listener) => _preparedListener = listener;
+
+        public void PrepareAsync()
+        {
+            if (_path == null) throw new Java.Lang.IllegalStateException("prepareAsync called in state 1");
+            _handler.Post(() =>
+            {
+                if (!Load()) return;
+                Prepared?.Invoke(this, EventArgs.Empty);
+                _preparedListener?.OnPrepared(this);
+            });
+        }
+
+        public void Start()
+        {
+            if (!_prepared || IsPlaying) return;
+            if (_position >= Duration) _position = 0;
+            IsPlaying = true;
+            _startedAt = SystemClock.UptimeMillis();
+            var run = ++_run;
+            _handler.PostDelayed(() =>
+            {
+                if (run != _run) return;
+                IsPlaying = false;
+                _position = Duration;
+                Completion?.Invoke(this, EventArgs.Empty);
+            }, Duration - _position);
+        }
+
+        public void Pause()
+        {
+            if (!IsPlaying) return;
+            _run++;
+            IsPlaying = false;
+            _position += (int)(SystemClock.UptimeMillis() - _startedAt);
+        }
+
+        public void Release()
+        {
+            _run++;
+            IsPlaying = _prepared = false;
+        }
+
+        bool Load()
+        {
+            Duration = Mp4.DurationMillis(_path);
+            _prepared = Duration >= 0;
+            return _prepared;
+        }
+
+        public interface IOnPreparedListener : IJavaObject
+        {
+            void OnPrepared(MediaPlayer mp);
+        }
+    }
+
+    public class ImageReader : Java.Lang.Object
+    {
+        readonly Queue<Image> _images = new Queue<Image>();
+        IOnImageAvailableListener _listener;
+        Handler _handler;
+
+        ImageReader() { Surface = new Surface { Reader = this }; }
+
+        public Surface Surface { get; }
+
+        public static ImageReader NewInstance(int width, int height, [GeneratedEnum] ImageFormatType format, int maxImages) => new ImageReader();
+
+        public void SetOnImageAvailableListener(IOnImageAvailableListener listener, Handler handler)
+        {
+            _listener = listener;
+            _handler = handler ?? new Handler();
+        }
+
+        public Image AcquireNextImage()
+        {
+            lock (_images) return _images.Count > 0 ? _images.Dequeue() : null;
+        }
+
+        public void Close() { lock (_images) _images.Clear(); }
+
+        internal void Deliver(byte[] jpeg)
+        {
+            lock (_images) _images.Enqueue(new Image(jpeg));
+            var listener = _listener;
+            if (listener != null) _handler.Post(() => listener.OnImageAvailable(this));
+        }
+
+        public interface IOnImageAvailableListener : IJavaObject
+        {
+            void OnImageAvailable(ImageReader reader);
+        }
+    }
+
+    public class Image : Java.Lang.Object
+    {
+        readonly byte[] _bytes;
+        internal Image(byte[] bytes) { _bytes = bytes; }
+
+        public Plane[] GetPlanes() => new[] { new Plane(_bytes) };
+        public void Close() { }
+
+        public class Plane : Java.Lang.Object
+        {
+            internal Plane(byte[] bytes) { Buffer = Java.Nio.ByteBuffer.Wrap(bytes); }
+            public Java.Nio.ByteBuffer Buffer { get; }
+        }
+    }
+
+    public class ThumbnailUtils : Java.Lang.Object
+    {
+        public static Bitmap CreateVideoThumbnail(string filePath, Android.Provider.ThumbnailKind kind) =>
+            Mp4.DurationMillis(filePath) >= 0 ? BitmapFactory.DecodeFile(filePath) : null;
+    }
+}

@@ -1,0 +1,29 @@
+using System.IO;
+using ElraTia.Droid;
+using Xunit;
+
+namespace ElraTia.Tests
+{
+    public class StartTests : DeviceTest
+    {
+        public StartTests(ServerFixture server) : base(server) { }
+
+        [Fact]
+        public void Start_ShowsTheSplashIgnoringBackThenTheAmbassadorSignIn()
+        {
+            Assert.NotNull(App.Container);
+            Assert.Contains("SplashActivity", Run("back"));
+
+            Assert.Contains("LoginActivity", Run("wait 2.5"));
+        }
+
+        [Fact]
+        public void AmbassadorSignIn_OpensTheMainScreenOverTheUploadDatabase()
+        {
+            Assert.Contains("MainActivity", SignIn());
+
+            Assert.Equal(Database.Path, App.DatabasePath);
+            Assert.True(File.Exists(App.DatabasePath));
+        }
+    }
+}
