@@ -102,6 +102,11 @@ namespace ElraTia.Droid
 
         public static void AddUpload(UploadVideoAsyncTask task)
         {
+            // An upload already queued (resumed from the database before its Save) is not queued twice.
+            if (GetTaskWithUpload(task._upload) != null)
+            {
+                return;
+            }
             CurrentUploads.Add(task);
             // A task added while another runs stays queued until ClearCurrentUpload picks it up.
             if (_currentlyRunningTask == null)

@@ -9,15 +9,29 @@ using Android.Runtime;
 using Android.Views;
 using AndroidDevice;
 
+namespace AndroidDevice
+{
+    public sealed partial class Device
+    {
+        /// <summary>The sizes the cameras preview and take pictures at.</summary>
+        public Android.Util.Size[] CameraSizes { get; set; } =
+            { new Android.Util.Size(1920, 1080), new Android.Util.Size(1280, 720), new Android.Util.Size(800, 480), new Android.Util.Size(640, 480) };
+
+        /// <summary>A dim scene: Camera2 exposure asks for flash until a precapture sequence has metered it.</summary>
+        public bool DimScene { get; set; }
+    }
+}
+
 namespace Android.Hardware
 {
     public enum CameraFacing { Back = 0, Front = 1 }
 
     public class Camera : Java.Lang.Object
     {
-        static readonly int[][] Sizes = { new[] { 1920, 1080 }, new[] { 1280, 720 }, new[] { 640, 480 } };
         Parameters _parameters = new Parameters();
-        bool _released;
+        SurfaceTexture _texture;
+        bool _released, _previewing;
+        internal bool Locked = true;
 
         Camera() { }
 
@@ -37,26 +51,37 @@ namespace Android.Hardware
         /// <summary>Refuses a preview or picture size the camera lacks, as a real one does.</summary>
         public void SetParameters(Parameters @params)
         {
-            if (!@params.SupportedPreviewSizes.Any(s => s.Width == @params.PreviewWidth && s.Height == @params.PreviewHeight)
-                || !@params.SupportedPictureSizes.Any(s => s.Width == @params.PictureWidth && s.Height == @params.PictureHeight))
+            if (!Parameters.Supported(@params.PreviewWidth, @params.PreviewHeight) || !Parameters.Supported(@params.PictureWidth, @params.PictureHeight))
                 throw new Java.Lang.RuntimeException("setParameters failed");
             _parameters = @params.Copy();
         }
 
-        public void SetPreviewTexture(SurfaceTexture surfaceTexture) { }
+        public void SetPreviewTexture(SurfaceTexture surfaceTexture) => _texture = surfaceTexture;
         public void SetPreviewDisplay(ISurfaceHolder holder) { }
         public void SetDisplayOrientation(int degrees) { }
-        public void StartPreview() { }
-        public void StopPreview() { }
+
+        /// <summary>The preview streams into the texture at the preview size.</summary>
+        public void StartPreview()
+        {
+            _previewing = true;
+            _texture?.SetDefaultBufferSize(_parameters.PreviewWidth, _parameters.PreviewHeight);
+        }
+
+        public void StopPreview() => _previewing = false;
         public void StartFaceDetection() { }
-        public void Lock() { }
-        public void Unlock() { }
+        public void Lock() => Locked = true;
+        public void Unlock() => Locked = false;
         public void Release() => _released = true;
 
-        /// <summary>The jpeg callback gets the bytes of the picture the camera sees, on this thread's looper.</summary>
+        /// <summary>
+        /// Needs a running preview, which stops; the jpeg callback gets the bytes of the picture the
+        /// camera sees, on this thread's looper.
+        /// </summary>
         public void TakePicture(IShutterCallback shutter, IPictureCallback raw, IPictureCallback jpeg)
         {
             if (_released) throw new Java.Lang.RuntimeException("Camera is being used after Camera.release() was called");
+            if (!_previewing) throw new Java.Lang.RuntimeException("takePicture failed");
+            _previewing = false;
             var bytes = Device.Current.PictureBytes();
             new Handler().Post(() => jpeg?.OnPictureTaken(bytes, this));
         }
@@ -82,8 +107,8 @@ namespace Android.Hardware
         {
             internal int PreviewWidth = 1280, PreviewHeight = 720, PictureWidth = 1920, PictureHeight = 1080;
 
-            public IList<Size> SupportedPreviewSizes => Sizes.Select(s => new Size(s[0], s[1])).ToList();
-            public IList<Size> SupportedPictureSizes => Sizes.Select(s => new Size(s[0], s[1])).ToList();
+            public IList<Size> SupportedPreviewSizes => Device.Current.CameraSizes.Select(s => new Size(s.Width, s.Height)).ToList();
+            public IList<Size> SupportedPictureSizes => SupportedPreviewSizes;
             public int JpegQuality { get; set; } = 85;
 
             public void SetPreviewSize(int width, int height)
@@ -99,6 +124,8 @@ namespace Android.Hardware
             }
 
             internal Parameters Copy() => (Parameters)MemberwiseClone();
+
+            internal static bool Supported(int width, int height) => Device.Current.CameraSizes.Any(s => s.Width == width && s.Height == height);
         }
 
         public interface IShutterCallback : IJavaObject
@@ -199,29 +226,56 @@ namespace Android.Hardware.Camera2
 
     public class CameraCaptureSession : Java.Lang.Object
     {
+        CaptureRequest _repeating;
+        CaptureCallback _repeatingListener;
+        Handler _repeatingHandler;
+        bool _focusLocked, _metered;
+
         internal CameraCaptureSession(CameraDevice device) { Device = device; }
 
         public CameraDevice Device { get; }
 
-        public int SetRepeatingRequest(CaptureRequest request, CaptureCallback listener, Handler handler) => 0;
-        public void StopRepeating() { }
-        public void AbortCaptures() { }
-        public void Close() { }
+        /// <summary>The repeating request answers a frame after each capture, as the preview runs between them.</summary>
+        public int SetRepeatingRequest(CaptureRequest request, CaptureCallback listener, Handler handler)
+        {
+            _repeating = request;
+            _repeatingListener = listener;
+            _repeatingHandler = handler;
+            return 0;
+        }
 
-        /// <summary>
-        /// Answers one request: focus locks when it carries the AF start trigger and exposure is
-        /// converged; a request aimed at an ImageReader's surface gives that reader the picture.
-        /// </summary>
+        public void StopRepeating() => _repeating = null;
+        public void AbortCaptures() { }
+        public void Close() => _repeating = null;
+
         public int Capture(CaptureRequest request, CaptureCallback listener, Handler handler)
         {
+            Frame(request, listener, handler);
+            (handler ?? new Handler()).Post(() =>
+            {
+                if (_repeating != null) Frame(_repeating, _repeatingListener, _repeatingHandler);
+            });
+            return 0;
+        }
+
+        /// <summary>
+        /// One frame: focus locks on the AF start trigger (else passive-focused) until a cancel;
+        /// exposure reports precapture on its trigger, flash-required in a dim scene not yet
+        /// metered, else converged. A request aimed at an ImageReader gives it the picture.
+        /// </summary>
+        void Frame(CaptureRequest request, CaptureCallback listener, Handler handler)
+        {
+            var af = request.Get(CaptureRequest.ControlAfTrigger) is Java.Lang.Integer a ? a.IntValue() : 0;
+            var precapture = request.Get(CaptureRequest.ControlAePrecaptureTrigger) is Java.Lang.Integer p && p.IntValue() == (int)ControlAEPrecaptureTrigger.Start;
+            if (af == (int)ControlAFTrigger.Cancel) _focusLocked = _metered = false;
+            _focusLocked |= af == (int)ControlAFTrigger.Start;
+            _metered |= precapture;
             var result = new TotalCaptureResult();
-            result.Values[CaptureResult.ControlAfState] = request.Get(CaptureRequest.ControlAfTrigger) is Java.Lang.Integer t && t.IntValue() == (int)ControlAFTrigger.Start ? 4 : 0;
-            result.Values[CaptureResult.ControlAeState] = 2;
-            var post = handler ?? new Handler();
+            result.Values[CaptureResult.ControlAfState] = _focusLocked ? 4 : 2;
+            result.Values[CaptureResult.ControlAeState] = precapture ? 5 : global::AndroidDevice.Device.Current.DimScene && !_metered ? 4 : 2;
             foreach (var surface in request.Targets.Where(s => s.Reader != null))
                 surface.Reader.Deliver(global::AndroidDevice.Device.Current.PictureBytes());
-            post.Post(() => listener?.OnCaptureCompleted(this, request, result));
-            return 0;
+            (handler ?? new Handler()).Post(() => listener?.OnCaptureCompleted(this, request, result));
         }
 
         public abstract class StateCallback : Java.Lang.Object
@@ -293,8 +347,7 @@ namespace Android.Hardware.Camera2.Params
     {
         internal StreamConfigurationMap() { }
 
-        public Android.Util.Size[] GetOutputSizes(int format) =>
-            new[] { new Android.Util.Size(1920, 1080), new Android.Util.Size(1280, 720), new Android.Util.Size(640, 480) };
+        public Android.Util.Size[] GetOutputSizes(int format) => AndroidDevice.Device.Current.CameraSizes;
 
         public Android.Util.Size[] GetOutputSizes(Java.Lang.Class klass) => GetOutputSizes(0);
     }

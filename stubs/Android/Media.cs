@@ -2,12 +2,14 @@
 // camcorder profiles, image reader, thumbnails) and Android.Provider. The clips are the device's MP4.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using AndroidDevice;
+using MetadataExtractor.Formats.QuickTime;
 
 namespace Android.Provider
 {
@@ -43,31 +45,41 @@ namespace Android.Media
             HasProfile(cameraId, quality) ? new CamcorderProfile() : null;
     }
 
-    /// <summary>Keeps Android's order: Prepare needs an output file, Start needs Prepare, Stop needs Start.</summary>
+    /// <summary>
+    /// Keeps Android's order: the sources before the profile; Prepare needs the profile and an output
+    /// file; Start needs Prepare and a camera unlocked for it; Stop needs Start.
+    /// </summary>
     public class MediaRecorder : Java.Lang.Object
     {
+        Android.Hardware.Camera _camera;
         string _output;
-        bool _prepared, _recording;
+        bool _sources, _profile, _prepared, _recording;
 
-        public void SetCamera(Android.Hardware.Camera c) { }
+        public void SetCamera(Android.Hardware.Camera c) => _camera = c;
         public void SetOrientationHint(int degrees) { }
-        public void SetVideoSource(VideoSource videoSource) { }
-        public void SetAudioSource(AudioSource audioSource) { }
+        public void SetVideoSource(VideoSource videoSource) => Source();
+        public void SetAudioSource(AudioSource audioSource) => Source();
         public void SetVideoEncoder(VideoEncoder videoEncoder) { }
-        public void SetProfile(CamcorderProfile profile) { }
         public void SetPreviewDisplay(Surface sv) { }
         public void SetMaxDuration(int maxDurationMs) { }
         public void SetOutputFile(string path) => _output = path;
 
+        public void SetProfile(CamcorderProfile profile)
+        {
+            if (!_sources) throw new Java.Lang.IllegalStateException("setOutputFormat called in an invalid state");
+            _profile = profile != null;
+        }
+
         public void Prepare()
         {
-            if (_output == null) throw new Java.Lang.IllegalStateException("No output file set");
+            if (_output == null || !_profile) throw new Java.Lang.IllegalStateException("prepare failed: no output file or format");
             _prepared = true;
         }
 
         public void Start()
         {
             if (!_prepared || _recording) throw new Java.Lang.IllegalStateException("start called in an invalid state");
+            if (_camera != null && _camera.Locked) throw new Java.Lang.RuntimeException("start failed.");
             _recording = true;
         }
 
@@ -80,6 +92,12 @@ namespace Android.Media
         }
 
         public void Release() => _recording = _prepared = false;
+
+        void Source()
+        {
+            if (_profile) throw new Java.Lang.IllegalStateException("setVideoSource called in an invalid state");
+            _sources = true;
+        }
     }
 
     public class AudioAttributes : Java.Lang.Object
@@ -99,10 +117,8 @@ namespace Android.Media
         bool _prepared;
         int _position, _run;
         long _startedAt;
-        IOnPreparedListener _preparedListener;
 
         public event EventHandler Completion;
-        public event EventHandler Prepared;
 
         public bool IsPlaying { get; private set; }
         public int Duration { get; private set; } = -1;
@@ -119,17 +135,11 @@ namespace Android.Media
         public void SetDisplay(ISurfaceHolder sh) { }
         public void SetAudioAttributes(AudioAttributes attributes) { }
         public void SetScreenOnWhilePlaying(bool screenOn) { }
-        public void SetOnPreparedListener(IOnPreparedListener listener) => _preparedListener = listener;
 
         public void PrepareAsync()
         {
             if (_path == null) throw new Java.Lang.IllegalStateException("prepareAsync called in state 1");
-            _handler.Post(() =>
-            {
-                if (!Load()) return;
-                Prepared?.Invoke(this, EventArgs.Empty);
-                _preparedListener?.OnPrepared(this);
-            });
+            _handler.Post(() => Load());
         }
 
         public void Start()
@@ -164,9 +174,18 @@ namespace Android.Media
 
         bool Load()
         {
-            Duration = Mp4.DurationMillis(_path);
+            Duration = DurationMillis(_path);
             _prepared = Duration >= 0;
             return _prepared;
+        }
+
+        /// <summary>The clip's length as MetadataExtractor reads its movie header; -1 for a missing file or no MP4.</summary>
+        internal static int DurationMillis(string path)
+        {
+            if (!System.IO.File.Exists(path)) return -1;
+            using (var file = System.IO.File.OpenRead(path))
+                return QuickTimeMetadataReader.ReadMetadata(file).OfType<QuickTimeMovieHeaderDirectory>().FirstOrDefault()
+                    ?.GetObject(QuickTimeMovieHeaderDirectory.TagDuration) is TimeSpan length ? (int)length.TotalMilliseconds : -1;
         }
 
         public interface IOnPreparedListener : IJavaObject
@@ -231,6 +250,6 @@ namespace Android.Media
     public class ThumbnailUtils : Java.Lang.Object
     {
         public static Bitmap CreateVideoThumbnail(string filePath, Android.Provider.ThumbnailKind kind) =>
-            Mp4.DurationMillis(filePath) >= 0 ? BitmapFactory.DecodeFile(filePath) : null;
+            MediaPlayer.DurationMillis(filePath) >= 0 ? BitmapFactory.DecodeFile(filePath) : null;
     }
 }

@@ -41,7 +41,7 @@ namespace RallaTixServer
         public static bool FailAll { get; set; }
 
         /// <summary>
-        /// Each PATCH waits this long before it is read (start setting PatchDelayMs).
+        /// Each PATCH waits this long before its chunk is kept (start setting PatchDelayMs).
         /// </summary>
         public static TimeSpan PatchDelay { get; set; }
 
@@ -224,6 +224,9 @@ namespace RallaTixServer
             TusHeaders(context.Response);
             try
             {
+                // The chunk is read whole first, so a client that goes away (paused) leaves none of it.
+                var body = new MemoryStream();
+                await request.Body.CopyToAsync(body, context.RequestAborted);
                 await Task.Delay(PatchDelay, context.RequestAborted);
                 var upload = ReadUpload(id);
                 if (upload == null)
@@ -247,7 +250,8 @@ namespace RallaTixServer
                         {
                             return Results.Conflict();
                         }
-                        await request.Body.CopyToAsync(stream, context.RequestAborted);
+                        body.Position = 0;
+                        await body.CopyToAsync(stream);
                         context.Response.Headers["Upload-Offset"] = stream.Length.ToString();
                     }
                 }
@@ -259,7 +263,6 @@ namespace RallaTixServer
             }
             catch (Exception) when (context.RequestAborted.IsCancellationRequested)
             {
-                // The client went away (paused); the bytes that arrived are kept.
                 return Results.Empty;
             }
         }

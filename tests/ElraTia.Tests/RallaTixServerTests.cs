@@ -98,7 +98,7 @@ namespace ElraTia.Tests
             var categories = await Call<GetCategoriesResultDto>(cb => _rallaTix.GetVideoCategories(Config.RALLATIX_WS_URL, 3, cb));
             Assert.Equal(new[] { 31, 32 }, categories.Categories.Select(c => c.Id));
             var questions = await Call<GetQuestionsForVideoCategoryDto>(cb => _rallaTix.GetQuestionsForVideoCategory(Config.RALLATIX_WS_URL, 12, cb));
-            Assert.Equal(new[] { "What does a typical day look like?", "What do you enjoy most about your work?" }, questions.Questions);
+            Assert.Equal(new[] { "Describe a typical day at work", "Share what you enjoy most about your work" }, questions.Questions);
         }
     }
 }

@@ -52,7 +52,7 @@ namespace ElraTia.Droid.Activities
             _recyclerView.SetLayoutManager(_recyclerLayoutManager);
            
             // The adapter and the swipe callback both receive the initial list instance, and later
-            // refreshes pass the adapter a new list.
+            // refreshes are copied into it.
             _tableAdapter = new PendingVideosTableAdapter(_pendingUploads, _uploadGateway);
             _recyclerView.SetAdapter(_tableAdapter);
 

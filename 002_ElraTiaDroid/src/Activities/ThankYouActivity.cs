@@ -59,6 +59,9 @@ namespace ElraTia.Droid.Activities
             _mainMenu.Click += (sender, args) =>
             {
                 Analytics.TrackEvent("Back to Main Menu");
+                // The saved submission is no longer pending: the next release's Decline must not
+                // discard it.
+                App.FileName = null;
                 var intent = new Intent(this, typeof(MainActivity));
                 // ClearTop returns to an existing main activity and removes the screens above it.
                 intent.AddFlags(ActivityFlags.ClearTop);

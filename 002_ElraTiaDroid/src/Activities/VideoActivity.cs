@@ -132,6 +132,7 @@ namespace ElraTia.Droid.Activities
 
             // Each resume starts with recording off, so the next tap starts a new recording.
             _recording = false;
+            _timer?.Stop();
         }
 
         private void RingProgressBarClicked(object sender, EventArgs eventArgs)

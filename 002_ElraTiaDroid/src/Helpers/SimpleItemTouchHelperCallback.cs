@@ -13,13 +13,11 @@ namespace ElraTia.Droid.Helpers
     public class SimpleItemTouchHelperCallback : ItemTouchHelper.Callback
     {
         private readonly IItemTouchHelperAdapter _adapter;
-        private readonly IUploadGateway _uploadGateway;
-        private IList<Upload> _uploads;
+        private readonly IList<Upload> _uploads;
 
         public SimpleItemTouchHelperCallback(IItemTouchHelperAdapter adapter, IUploadGateway uploadGateway, IList<Upload> uploads)
         {
             _adapter = adapter;
-            _uploadGateway = uploadGateway;
             _uploads = uploads;
         }
 
@@ -34,20 +32,13 @@ namespace ElraTia.Droid.Helpers
         }
 
         /// <summary>
-        /// The screen swaps in a fresh list every few seconds, so the list given at creation goes
-        /// stale; the swiped row's upload is read from the screen's own query instead.
+        /// The list given at creation is the one the adapter shows (refreshes are copied into it),
+        /// so the swiped row's position names its upload.
         /// </summary>
         public override void OnSwiped(RecyclerView.ViewHolder viewHolder, int direction)
         {
-            var position = viewHolder.LayoutPosition;
-            _uploads = _uploadGateway.GetIncompleteUploadsForUser(App.UserName, Database.Connection);
-
-            // A row whose upload already left the database only leaves the list.
-            if (position < _uploads.Count)
-            {
-                GlobalUploadAsyncTask.RemoveUpload(_uploads[position]);
-            }
-            _adapter.OnItemDismiss(position);
+            GlobalUploadAsyncTask.RemoveUpload(_uploads[viewHolder.LayoutPosition]);
+            _adapter.OnItemDismiss(viewHolder.LayoutPosition);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace ElraTia.Droid.Services
                 // The picture is expected at App.PicturePath/<FileName>.jpg.
                 var pictureFile = new FileInfo(App.PicturePath + "/" + _upload.FileName + ".jpg");
                 // A new upload resource is created on every run, even when a stored guid exists,
-                // so a retry always targets a fresh guid.
+                // so a stored guid the server no longer knows (404) can be replaced.
                 var picUploadUrl = _client.Create(Config.RALLATIX_WS_RESUMABLE_UPLOAD_URL, pictureFile,
                     _upload.UserId.ToString(),
                     App.UserTypeId.ToString(),
@@ -64,7 +64,7 @@ namespace ElraTia.Droid.Services
                 {
                     try
                     {
-                        _client.Upload(Config.RALLATIX_WS_RESUMABLE_UPLOAD_URL + pictureUploadGuid, pictureFile);
+                        _client.Upload(Config.RALLATIX_WS_RESUMABLE_UPLOAD_URL + _upload.PictureUploadGuid, pictureFile);
                         _upload.Status = EnumUploadStatus.UploadInProgress;
                         _uploadGateway.Update(_upload, Database.Connection);
                     }
@@ -83,6 +83,7 @@ namespace ElraTia.Droid.Services
                         {
                             Log.Error("UploadPictureAsyncTask", "Tus Error: " + ex.Message);
                             Crashes.TrackError(ex, new Dictionary<string, string> { { "UploadPictureAsyncTask: Tus Error", ex.Message } });
+                            throw;
                         }
                     }
                     catch (Exception ex)
@@ -101,8 +102,8 @@ namespace ElraTia.Droid.Services
                     _uploadGateway.Update(_upload, Database.Connection);
                     _client.Upload(Config.RALLATIX_WS_RESUMABLE_UPLOAD_URL + pictureUploadGuid, pictureFile);
                 }
-                // Reached even when a non-404 error was only logged above, so the picture is
-                // marked Success without confirming the upload.
+                // Reached even when an error other than a TusException was only logged above, so the
+                // picture is marked Success without confirming the upload.
                 _upload.Status = EnumUploadStatus.Success;
                 _upload.PictureUploadEndDate = DateTime.UtcNow;
                 _uploadGateway.Update(_upload, Database.Connection);
@@ -138,7 +139,7 @@ namespace ElraTia.Droid.Services
                 {
                     try
                     {
-                        _client.Upload(Config.RALLATIX_WS_RESUMABLE_UPLOAD_URL + videoGuid, videoFile);
+                        _client.Upload(Config.RALLATIX_WS_RESUMABLE_UPLOAD_URL + _upload.VideoUploadGuid, videoFile);
                         _upload.Status = EnumUploadStatus.UploadInProgress;
                         _uploadGateway.Update(_upload, Database.Connection);
                     }
@@ -153,6 +154,7 @@ namespace ElraTia.Droid.Services
                             _upload.Status = EnumUploadStatus.Paused;
                             _upload.VideoUploadStartDate = DateTime.UtcNow;
                             _upload.Status = EnumUploadStatus.UploadInProgress;
+                            _upload.VideoUploadGuid = videoGuid;
                             _uploadGateway.Update(_upload, Database.Connection);
                             _client.Upload(Config.RALLATIX_WS_RESUMABLE_UPLOAD_URL + videoGuid, videoFile);
                         }
@@ -160,6 +162,7 @@ namespace ElraTia.Droid.Services
                         {
                             Log.Error("UploadVideoAsyncTask", "Error: " + ex.Message);
                             Crashes.TrackError(ex, new Dictionary<string, string> { { "UploadVideoAsyncTask: Tus Error", ex.Message } });
+                            throw;
                         }
                     }
                     catch (Exception ex)
@@ -174,6 +177,7 @@ namespace ElraTia.Droid.Services
                     _upload.Status = EnumUploadStatus.Paused;
                     _upload.VideoUploadStartDate = DateTime.UtcNow;
                     _upload.Status = EnumUploadStatus.UploadInProgress;
+                    _upload.VideoUploadGuid = videoGuid;
                     _uploadGateway.Update(_upload, Database.Connection);
                     _client.Upload(Config.RALLATIX_WS_RESUMABLE_UPLOAD_URL + videoGuid, videoFile);
                 }

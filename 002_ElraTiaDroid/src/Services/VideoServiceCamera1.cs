@@ -67,13 +67,10 @@ namespace ElraTia.Droid.Services
         public void OpenCamera(int width, int height)
         {
             CloseCamera();
-            // _width and _height are assigned only after the thread is asked to open the camera,
-            // so StartPreview can run on the handler thread before the new size is stored.
-            _cameraThread = new CameraHandlerThread("CameraHandlerThread", this, width, height);
-            lock (_cameraThread) { _cameraThread.OpenCamera(); }
-
             _width = width;
             _height = height;
+            _cameraThread = new CameraHandlerThread("CameraHandlerThread", this, width, height);
+            lock (_cameraThread) { _cameraThread.OpenCamera(); }
         }
 
         public void OpenCamera()

@@ -40,7 +40,7 @@ namespace AndroidDevice
         readonly HashSet<string> _declared = new HashSet<string>(), _granted = new HashSet<string>(), _denied = new HashSet<string>();
         readonly List<string> _toasts = new List<string>(), _opened = new List<string>();
         readonly SortedDictionary<int, Notification> _notifications = new SortedDictionary<int, Notification>();
-        readonly List<int> _notified = new List<int>();
+        readonly List<KeyValuePair<int, Notification>> _notified = new List<KeyValuePair<int, Notification>>();
         int _tasks;
         bool _layoutPending, _drawPending, _inLayout, _stopped;
         PermissionRequest _prompt;
@@ -457,7 +457,7 @@ namespace AndroidDevice
                     return;
                 }
                 _notifications[id] = notification;
-                _notified.Add(id);
+                _notified.Add(new KeyValuePair<int, Notification>(id, notification));
             }
         }
 

@@ -19,9 +19,9 @@ namespace AndroidDevice
     public sealed partial class Device
     {
         public const string Commands =
-            "tap ID | type ID TEXT | select ID ITEM | touch ID | swipe left|right|up|down ID | swipe-row N left|right | back | menu ID | home | " +
+            "tap ID | type ID TEXT | select ID ITEM | touch ID | swipe left|right|up|down ID [PX MS] | swipe-row N left|right | back | menu ID | home | " +
             "dialog positive|negative|neutral | allow | deny | ring | start ACTIVITY | wifi | mobile | offline | battery LEVEL [charging] | " +
-            "free-space MB | camera legacy|limited|full | hd on|off | picture FILE | video FILE | wait [SECONDS] | screen | quit";
+            "free-space MB | camera legacy|limited|full | scene dim|bright | hd on|off | picture FILE | video FILE | wait [SECONDS] | screen | quit";
 
         /// <summary>Carries out one command, waits until the app is idle, and returns the screen (after a "! " line for a refusal).</summary>
         public string Run(string command)
@@ -100,7 +100,7 @@ namespace AndroidDevice
                         if (listener?.OnTouch(touched, new MotionEvent(MotionEventActions.Up, 1, 1, 50)) != true && touched.Enabled && touched.Clickable)
                             touched.PerformClick();
                         return null;
-                    case "swipe": return Swipe(Find(Arg(2), true), Arg(1));
+                    case "swipe": return Swipe(Find(Arg(2), true), Arg(1), w.Length > 4 ? float.Parse(w[3], CultureInfo.InvariantCulture) : 400, w.Length > 4 ? long.Parse(w[4]) : 100);
                     case "swipe-row": return SwipeRow(int.Parse(Arg(1)), Arg(2));
                     case "back": return Back();
                     case "menu": return MenuCommand(Arg(1));
@@ -135,6 +135,7 @@ namespace AndroidDevice
                         CameraLevel = Arg(1) == "full" ? InfoSupportedHardwareLevel.Full : w[1] == "limited" ? InfoSupportedHardwareLevel.Limited : InfoSupportedHardwareLevel.Legacy;
                         return null;
                     case "hd": Hd = Arg(1) == "on"; return null;
+                    case "scene": DimScene = Arg(1) == "dim"; return null;
                     case "picture": PictureFile = System.IO.Path.GetFullPath(Rest(1)); return null;
                     case "video": VideoFile = System.IO.Path.GetFullPath(Rest(1)); return null;
                     default: return "unknown command; commands: " + Commands;
@@ -191,22 +192,22 @@ namespace AndroidDevice
             return null;
         }
 
-        /// <summary>A fling of 400 px in 100 ms through the view's touch listener.</summary>
-        static string Swipe(View view, string direction)
+        /// <summary>A fling (400 px in 100 ms unless given) through the view's touch listener.</summary>
+        static string Swipe(View view, string direction, float distance, long millis)
         {
             var listener = view.TouchListener ?? throw new InputException("the view has no touch listener");
             float x = Math.Max(view.Width, 1) / 2f, y = Math.Max(view.Height, 1) / 2f, dx = 0, dy = 0;
             switch (direction)
             {
-                case "left": dx = -400; break;
-                case "right": dx = 400; break;
-                case "up": dy = -400; break;
-                case "down": dy = 400; break;
-                default: throw new InputException("swipe left|right|up|down ID");
+                case "left": dx = -distance; break;
+                case "right": dx = distance; break;
+                case "up": dy = -distance; break;
+                case "down": dy = distance; break;
+                default: throw new InputException("swipe left|right|up|down ID [PX MS]");
             }
             listener.OnTouch(view, new MotionEvent(MotionEventActions.Down, x, y, 0));
-            listener.OnTouch(view, new MotionEvent(MotionEventActions.Move, x + dx / 2, y + dy / 2, 50));
-            listener.OnTouch(view, new MotionEvent(MotionEventActions.Up, x + dx, y + dy, 100));
+            listener.OnTouch(view, new MotionEvent(MotionEventActions.Move, x + dx / 2, y + dy / 2, millis / 2));
+            listener.OnTouch(view, new MotionEvent(MotionEventActions.Up, x + dx, y + dy, millis));
             return null;
         }
 
@@ -303,7 +304,7 @@ namespace AndroidDevice
             }
             lock (_notifications)
             {
-                foreach (var id in _notified.Distinct()) s.AppendLine("notification " + id + " " + Quote(_notifications[id].Title) + ": " + Quote(_notifications[id].Text));
+                foreach (var n in _notified) s.AppendLine("notification " + n.Key + " " + Quote(n.Value.Title) + ": " + Quote(n.Value.Text));
                 _notified.Clear();
             }
             lock (_opened)
@@ -348,6 +349,7 @@ namespace AndroidDevice
                         break;
                     case TextureView texture:
                         line.Append(texture.IsAvailable ? "  available " + texture.Width + "x" + texture.Height : "  unavailable");
+                        if (texture.SurfaceTexture?.BufferWidth > 0) line.Append("  preview " + texture.SurfaceTexture.BufferWidth + "x" + texture.SurfaceTexture.BufferHeight);
                         break;
                     case RecyclerView list:
                         line.Append("  " + list.Rows.Count + " rows");

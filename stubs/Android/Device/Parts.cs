@@ -3,7 +3,6 @@
 // SynchronizationContext, and the default picture and clip its cameras see.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
@@ -104,47 +103,5 @@ namespace AndroidDevice
             bytes.AddRange(new byte[24]); Int(2);
             return bytes.ToArray();
         }
-    }
-
-    static class Mp4
-    {
-        /// <summary>The movie header's duration in milliseconds; -1 for a missing or unreadable file.</summary>
-        internal static int DurationMillis(string path)
-        {
-            if (path == null || !File.Exists(path)) return -1;
-            using (var file = File.OpenRead(path)) return Walk(file, 0, file.Length, "moov");
-        }
-
-        static int Walk(Stream file, long start, long end, string wanted)
-        {
-            var header = new byte[32];
-            for (var pos = start; pos + 8 <= end;)
-            {
-                file.Position = pos;
-                if (file.Read(header, 0, 8) < 8) return -1;
-                long size = Int(header, 0), headerSize = 8;
-                var type = new string(header.Skip(4).Take(4).Select(b => (char)b).ToArray());
-                if (size == 1 && file.Read(header, 8, 8) == 8)
-                {
-                    size = Int(header, 8) << 32 | Int(header, 12);
-                    headerSize = 16;
-                }
-                else if (size == 0) size = end - pos;
-                if (size < headerSize) return -1;
-                if (type == wanted && wanted == "moov") return Walk(file, pos + headerSize, pos + size, "mvhd");
-                if (type == wanted)
-                {
-                    if (file.Read(header, 0, 32) < 32) return -1;
-                    var v1 = header[0] == 1;
-                    var timescale = Int(header, v1 ? 20 : 12);
-                    var duration = v1 ? Int(header, 24) << 32 | Int(header, 28) : Int(header, 16);
-                    return timescale > 0 ? (int)(duration * 1000 / timescale) : -1;
-                }
-                pos += size;
-            }
-            return -1;
-        }
-
-        static long Int(byte[] b, int i) => (long)b[i] << 24 | (long)b[i + 1] << 16 | (long)b[i + 2] << 8 | b[i + 3];
     }
 }

@@ -93,8 +93,8 @@ namespace ElraTia.Droid.Customs.Views
                 viewer.BtnUploadPlay.Visibility = ViewStates.Visible;
             }
 
-            // Progress is only set when above zero, so a recycled row can keep the bar value of
-            // the upload it showed before.
+            // Progress is set when above zero and cleared otherwise, so a recycled row never keeps
+            // the bar value of the upload it showed before.
             if(_pendingVideosList[position].PercentageUploaded > 0)
             {
                 var progressBar = viewer.GetProgressBar();
@@ -110,6 +110,10 @@ namespace ElraTia.Droid.Customs.Views
                     progressBar.Progress = (int)_pendingVideosList[position].PercentageUploaded;
                 }
             }
+            else
+            {
+                viewer.GetProgressBar().Progress = 0;
+            }
 
 
         }
@@ -123,7 +127,9 @@ namespace ElraTia.Droid.Customs.Views
 
         public void NotifyMyDataSetChanged(IList<Upload> uploads)
         {
-            _pendingVideosList = uploads;
+            // Refilled in place: the swipe callback holds this same list.
+            _pendingVideosList.Clear();
+            foreach (var upload in uploads) _pendingVideosList.Add(upload);
             NotifyDataSetChanged();
         }
 
