@@ -54,6 +54,18 @@ namespace ElraTia.Tests
             Assert.Equal(type, name.FileType());
         }
 
+        [Theory]
+        [InlineData(EnumProcessStatus.UploadSetUp, "Processing")]
+        [InlineData(EnumProcessStatus.UploadStarted, "Uploading")]
+        [InlineData(EnumProcessStatus.UploadCancelled, "Canceled")]
+        [InlineData(EnumProcessStatus.UploadPaused, "Paused")]
+        [InlineData(EnumProcessStatus.UploadError, "Error")]
+        [InlineData(EnumProcessStatus.RecordingVideo, "")]
+        public void ToDisplayString_LabelsOnlyTheUploadStates(EnumProcessStatus status, string label)
+        {
+            Assert.Equal(label, status.ToDisplayString());
+        }
+
         [Fact]
         public void CreateDatabase_RebuildsATableWithoutTheUserTypeColumn()
         {
