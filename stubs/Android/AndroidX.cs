@@ -33,7 +33,7 @@ namespace AndroidX.Core.App
 
             public Builder(Context context, string channelId) { _notification.ChannelId = channelId; }
 
-            public Builder SetSmallIcon(int icon) { _notification.SmallIcon = icon; return this; }
+            public Builder SetSmallIcon(int icon) => this;
             public Builder SetContentTitle(string title) { _notification.Title = title; return this; }
             public Builder SetContentText(string text) { _notification.Text = text; return this; }
             public Builder SetPriority(int pri) => this;
@@ -48,7 +48,6 @@ namespace AndroidX.ConstraintLayout.Widget
 {
     public class ConstraintLayout : ViewGroup
     {
-        public ConstraintLayout(Context context) : base(context) { }
         public ConstraintLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }
@@ -63,7 +62,6 @@ namespace AndroidX.RecyclerView.Widget
         internal readonly List<ViewHolder> Rows = new List<ViewHolder>();
         internal ItemTouchHelper TouchHelper;
 
-        public RecyclerView(Context context) : base(context) { }
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public void SetLayoutManager(LayoutManager layout)
@@ -100,8 +98,6 @@ namespace AndroidX.RecyclerView.Widget
 
         public abstract class LayoutManager : Java.Lang.Object { }
 
-        public abstract class ItemDecoration : Java.Lang.Object { }
-
         public abstract class Adapter : Java.Lang.Object
         {
             internal RecyclerView Owner;
@@ -128,7 +124,7 @@ namespace AndroidX.RecyclerView.Widget
         public LinearLayoutManager(Context context) { }
     }
 
-    public class ItemTouchHelper : RecyclerView.ItemDecoration
+    public class ItemTouchHelper : Java.Lang.Object
     {
         public const int Up = 1, Down = 2, Left = 4, Right = 8, Start = 16, End = 32;
 

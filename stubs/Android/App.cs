@@ -58,7 +58,7 @@ namespace Android.Content
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));
 
         public string GetString(int resId) => Device.Resources.GetString(resId);
-        public string GetText(int resId) => Device.Resources.GetString(resId);
+        public string GetText(int resId) => GetString(resId);
         public int GetColor(int id) => Device.Resources.GetColor(id);
 
         public Permission CheckSelfPermission(string permission) => Device.CheckPermission(permission);
@@ -103,11 +103,7 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags { ClearTop = 0x4000000, NewTask = 0x10000000 }
 
-    public class DialogClickEventArgs : EventArgs
-    {
-        public DialogClickEventArgs(int which) { Which = which; }
-        public int Which { get; }
-    }
+    public class DialogClickEventArgs : EventArgs { }
 
     public class ActivityNotFoundException : Java.Lang.RuntimeException
     {
@@ -191,7 +187,6 @@ namespace Android.App
         public ActionBar ActionBar { get; internal set; }
         public MenuInflater MenuInflater => new MenuInflater(this);
         public bool IsFinishing { get; internal set; }
-        public IWindowManager WindowManager => (IWindowManager)GetSystemService(WindowService);
         internal ActivityAttribute Info;
         internal AndroidDevice.Menu Menu;
         internal bool Resumed, Stopped;
@@ -285,14 +280,13 @@ namespace Android.App
         }
     }
 
-    public enum NotificationImportance { Low = 2, Default = 3, High = 4 }
+    public enum NotificationImportance { Default = 3 }
 
-    public enum NotificationPriority { Low = -1, Default = 0, High = 1 }
+    public enum NotificationPriority { High = 1 }
 
     public class Notification : Java.Lang.Object
     {
         internal string Title, Text, ChannelId;
-        internal int SmallIcon;
     }
 
     public class NotificationChannel : Java.Lang.Object

@@ -16,7 +16,6 @@ namespace Android.Graphics
 
         public static Color Rgb(int red, int green, int blue) => new Color(unchecked((int)0xFF000000) | red << 16 | green << 8 | blue);
 
-        public int ToArgb() => _argb;
         public override string ToString() => "#" + _argb.ToString("X8");
     }
 
@@ -64,8 +63,8 @@ namespace Android.Graphics
         public void SetStyle(Style style) { }
         public PathEffect SetPathEffect(PathEffect effect) => effect;
 
-        public enum Style { Fill, Stroke, FillAndStroke }
-        public enum Cap { Butt, Round, Square }
+        public enum Style { Fill, Stroke }
+        public enum Cap { Butt, Round }
     }
 
     public class Path : Java.Lang.Object
@@ -76,7 +75,7 @@ namespace Android.Graphics
         public void LineTo(float x, float y) { }
         public void Close() { }
 
-        public enum Direction { Cw, Ccw }
+        public enum Direction { Cw }
     }
 
     public class PathEffect : Java.Lang.Object { }
@@ -88,7 +87,7 @@ namespace Android.Graphics
 
     public class PorterDuff : Java.Lang.Object
     {
-        public enum Mode { Clear, Src, Dst, SrcOver, DstOver, SrcIn }
+        public enum Mode { SrcIn = 5 }
     }
 
     public class SurfaceTexture : Java.Lang.Object
@@ -110,7 +109,7 @@ namespace Android.Graphics
         public bool PostScale(float sx, float sy, float px, float py) => true;
         public bool PostRotate(float degrees, float px, float py) => true;
 
-        public enum ScaleToFit { Fill, Start, Center, End }
+        public enum ScaleToFit { Fill }
     }
 
     public class RectF : Java.Lang.Object

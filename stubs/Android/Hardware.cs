@@ -128,10 +128,7 @@ namespace Android.Hardware
             internal static bool Supported(int width, int height) => Device.Current.CameraSizes.Any(s => s.Width == width && s.Height == height);
         }
 
-        public interface IShutterCallback : IJavaObject
-        {
-            void OnShutter();
-        }
+        public interface IShutterCallback : IJavaObject { }
 
         public interface IPictureCallback : IJavaObject
         {
@@ -144,17 +141,15 @@ namespace Android.Hardware.Camera2
 {
     public enum LensFacing { Front = 0, Back = 1 }
 
-    public enum InfoSupportedHardwareLevel { Limited = 0, Full = 1, Legacy = 2, Level3 = 3 }
+    public enum InfoSupportedHardwareLevel { Limited = 0, Full = 1, Legacy = 2 }
 
-    public enum CameraError { InUse = 1, MaxCamerasInUse = 2, Disabled = 3, Device = 4, Service = 5 }
+    public enum CameraError { }
 
-    public enum CameraTemplate { Preview = 1, StillCapture = 2, Record = 3 }
+    public enum CameraTemplate { Preview = 1, StillCapture = 2 }
 
-    public enum ControlAFMode { Off = 0, Auto = 1, ContinuousPicture = 4 }
+    public enum ControlAFMode { ContinuousPicture = 4 }
 
-    public enum ControlAFTrigger { Idle = 0, Start = 1, Cancel = 2 }
-
-    public enum ControlAEMode { Off = 0, On = 1, OnAutoFlash = 2 }
+    public enum ControlAFTrigger { Start = 1, Cancel = 2 }
 
     public enum ControlAEPrecaptureTrigger { Idle = 0, Start = 1 }
 
@@ -298,7 +293,6 @@ namespace Android.Hardware.Camera2
 
         public static Key ControlAfMode { get; } = new Key();
         public static Key ControlAfTrigger { get; } = new Key();
-        public static Key ControlAeMode { get; } = new Key();
         public static Key ControlAePrecaptureTrigger { get; } = new Key();
         public static Key JpegOrientation { get; } = new Key();
 

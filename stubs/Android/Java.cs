@@ -5,22 +5,12 @@ using System.Threading;
 
 namespace Android.Runtime
 {
-    public interface IJavaObject : IDisposable
-    {
-        IntPtr Handle { get; }
-    }
+    public interface IJavaObject : IDisposable { }
 
-    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+    public enum JniHandleOwnership { DoNotTransfer = 0 }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
     public sealed class GeneratedEnumAttribute : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Constructor)]
-    public sealed class RegisterAttribute : Attribute
-    {
-        public RegisterAttribute(string name) { Name = name; }
-        public string Name { get; }
-    }
 
     public static class Extensions
     {
@@ -33,11 +23,6 @@ namespace Java.Lang
 {
     public class Object : Android.Runtime.IJavaObject
     {
-        public Object() { }
-        public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) { }
-
-        public IntPtr Handle => IntPtr.Zero;
-
         public void Dispose() { Dispose(true); }
         protected virtual void Dispose(bool disposing) { }
 
@@ -83,7 +68,6 @@ namespace Java.Lang
 
     public class Throwable : System.Exception
     {
-        public Throwable() { }
         public Throwable(string message) : base(message) { }
         public Throwable(string message, System.Exception cause) : base(message, cause) { }
         public void PrintStackTrace() => Console.Error.WriteLine(this);
@@ -91,7 +75,6 @@ namespace Java.Lang
 
     public class Exception : Throwable
     {
-        public Exception() { }
         public Exception(string message) : base(message) { }
         public Exception(string message, System.Exception cause) : base(message, cause) { }
     }
@@ -142,8 +125,6 @@ namespace Java.IO
             while (path.Contains("//")) path = path.Replace("//", "/");
             Path = path.Length > 1 ? path.TrimEnd('/') : path;
         }
-
-        public File(File parent, string child) : this(parent.Path + "/" + child) { }
 
         public string Path { get; }
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);

@@ -13,7 +13,7 @@ using MetadataExtractor.Formats.QuickTime;
 
 namespace Android.Provider
 {
-    public enum ThumbnailKind { MiniKind = 1, FullScreenKind = 2, MicroKind = 3 }
+    public enum ThumbnailKind { FullScreenKind = 2 }
 }
 
 namespace Android.Media.Session
@@ -24,15 +24,15 @@ namespace Android.Media.Session
 
 namespace Android.Media
 {
-    public enum VideoSource { Default = 0, Camera = 1, Surface = 2 }
+    public enum VideoSource { Camera = 1 }
 
-    public enum AudioSource { Default = 0, Mic = 1, Camcorder = 5 }
+    public enum AudioSource { Mic = 1 }
 
-    public enum VideoEncoder { Default = 0, H263 = 1, H264 = 2 }
+    public enum VideoEncoder { H264 = 2 }
 
     public enum Stream { Music = 3 }
 
-    public enum CamcorderQuality { Low = 0, High = 1, Q480p = 4, Q720p = 5, Q1080p = 6 }
+    public enum CamcorderQuality { Q720p = 5 }
 
     public class CamcorderProfile : Java.Lang.Object
     {

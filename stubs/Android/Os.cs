@@ -191,7 +191,6 @@ namespace Android.OS
         volatile bool _cancelled;
 
         public Status GetStatus() => _status;
-        public bool IsCancelled => _cancelled;
 
         public bool Cancel(bool mayInterruptIfRunning)
         {

@@ -6,11 +6,7 @@ using AndroidDevice;
 
 namespace Android.Util
 {
-    public interface IAttributeSet : IJavaObject
-    {
-        int AttributeCount { get; }
-        string GetAttributeValue(string namespaceURI, string name);
-    }
+    public interface IAttributeSet : IJavaObject { }
 
     public sealed class Log
     {
@@ -106,7 +102,7 @@ namespace Android.Net.Wifi
 
 namespace Android.Telephony
 {
-    public enum CallState { Idle = 0, Ringing = 1, Offhook = 2 }
+    public enum CallState { Idle = 0, Ringing = 1 }
 
     [Flags]
     public enum PhoneStateListenerFlags { None = 0, CallState = 32 }

@@ -48,7 +48,6 @@ namespace Android.Views
         public View(Context context, IAttributeSet attrs) : this(context) { }
         public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context) { }
         public View(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : this(context) { }
-        protected View(IntPtr javaReference, JniHandleOwnership transfer) { }
 
         public Context Context { get; }
         public int Id { get; set; } = -1;
@@ -335,16 +334,14 @@ namespace Android.Views
 
     public class TextureView : View
     {
-        public TextureView(Context context) : base(context) { }
         public TextureView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public ISurfaceTextureListener SurfaceTextureListener { get; set; }
         public SurfaceTexture SurfaceTexture { get; internal set; }
         public bool IsAvailable => SurfaceTexture != null;
-        internal Matrix Transform;
         internal int SurfaceWidth, SurfaceHeight;
 
-        public void SetTransform(Matrix transform) => Transform = transform;
+        public void SetTransform(Matrix transform) { }
 
         public interface ISurfaceTextureListener : IJavaObject
         {
@@ -358,7 +355,6 @@ namespace Android.Views
     public class SurfaceView : View
     {
         public SurfaceView(Context context) : base(context) { Holder = new AndroidDevice.SurfaceHolder(); }
-        public SurfaceView(Context context, IAttributeSet attrs) : base(context, attrs) { Holder = new AndroidDevice.SurfaceHolder(); }
 
         public ISurfaceHolder Holder { get; }
     }

@@ -20,9 +20,9 @@ namespace Android.Text.Method
 
 namespace Android.Widget
 {
-    public enum ToastLength { Short = 0, Long = 1 }
+    public enum ToastLength { Short = 0 }
 
-    public enum SpinnerMode { Dialog = 0, Dropdown = 1 }
+    public enum SpinnerMode { }
 
     public enum LayoutRules { CenterInParent = 13 }
 
@@ -46,24 +46,21 @@ namespace Android.Widget
         public void SetText(string text, BufferType type) => Text = text;
         public void SetTextColor(Color color) { }
 
-        public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
+        public enum BufferType { Normal = 0 }
     }
 
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context) { }
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class Button : TextView
     {
-        public Button(Context context) : base(context) { Clickable = true; }
         public Button(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
     }
 
     public class ImageView : View
     {
-        public ImageView(Context context) : base(context) { }
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         internal Bitmap Bitmap;
@@ -74,7 +71,6 @@ namespace Android.Widget
 
     public class ImageButton : ImageView
     {
-        public ImageButton(Context context) : base(context) { Clickable = true; }
         public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
     }
 
@@ -97,13 +93,11 @@ namespace Android.Widget
 
     public class LinearLayout : ViewGroup
     {
-        public LinearLayout(Context context) : base(context) { }
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class RelativeLayout : ViewGroup
     {
-        public RelativeLayout(Context context) : base(context) { }
         public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public new class LayoutParams : ViewGroup.LayoutParams
@@ -115,7 +109,6 @@ namespace Android.Widget
 
     public class ScrollView : FrameLayout
     {
-        public ScrollView(Context context) : base(context) { }
         public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
@@ -126,32 +119,11 @@ namespace Android.Widget
         View GetView(int position, View convertView, ViewGroup parent);
     }
 
-    public abstract class AdapterView : ViewGroup
-    {
-        protected AdapterView(Context context) : base(context) { }
-
-        public class ItemSelectedEventArgs : EventArgs
-        {
-            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id)
-            {
-                Parent = parent;
-                View = view;
-                Position = position;
-                Id = id;
-            }
-
-            public AdapterView Parent { get; }
-            public View View { get; }
-            public int Position { get; }
-            public long Id { get; }
-        }
-    }
-
     /// <summary>
     /// As on Android, a new adapter or selection is reported through ItemSelected at the next
     /// layout (the UI queue), once per change of the selected position.
     /// </summary>
-    public class Spinner : AdapterView
+    public class Spinner : ViewGroup
     {
         ISpinnerAdapter _adapter;
         int _selected = -1, _reported = -1;
@@ -165,7 +137,7 @@ namespace Android.Widget
         public Spinner(Context context, SpinnerMode mode) : this(context) { }
         protected Spinner(IntPtr javaReference, JniHandleOwnership transfer) : base(null) { }
 
-        public event EventHandler<ItemSelectedEventArgs> ItemSelected;
+        public event EventHandler ItemSelected;
 
         public ISpinnerAdapter Adapter
         {
@@ -200,7 +172,7 @@ namespace Android.Widget
         {
             if (_selected == _reported) return;
             _reported = _selected;
-            if (_selected >= 0) ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, null, _selected, _selected));
+            if (_selected >= 0) ItemSelected?.Invoke(this, EventArgs.Empty);
         }
     }
 
@@ -216,7 +188,6 @@ namespace Android.Widget
         }
 
         public Context Context { get; }
-        internal int DropDownResource;
 
         public virtual int Count => _items.Count;
 
@@ -229,7 +200,7 @@ namespace Android.Widget
             foreach (var item in collection) _items.Add(item as Java.Lang.Object ?? item?.ToString());
         }
 
-        public void SetDropDownViewResource(int resource) => DropDownResource = resource;
+        public void SetDropDownViewResource(int resource) { }
 
         /// <summary>Inflates the item layout, a TextView, showing the item's text.</summary>
         public virtual View GetView(int position, View convertView, ViewGroup parent)

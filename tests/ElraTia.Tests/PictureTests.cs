@@ -50,7 +50,7 @@ namespace ElraTia.Tests
         }
 
         /// <summary>An MP4 of a file-type box and a movie header (mvhd) giving the clip's length.</summary>
-        static byte[] MovieHeader(int millis)
+        internal static byte[] MovieHeader(int millis)
         {
             var bytes = new List<byte>();
             void Int(int v) => bytes.AddRange(BitConverter.GetBytes(v).Reverse());

@@ -1,5 +1,7 @@
+using System.IO;
 using Android.Widget;
 using AndroidDevice;
+using ElraTia.Droid;
 using ElraTia.Includes.Classes;
 using Xunit;
 
@@ -10,7 +12,7 @@ namespace ElraTia.Tests
         public SignInTests(ServerFixture server) : base(server) { }
 
         [Fact]
-        public void AmbassadorSignIn_FillsTheSessionAsType1AndOpensTheMainScreenWithTheFieldsCleared()
+        public void AmbassadorSignIn_FillsTheSessionAsType1AndOpensTheMainScreenOverTheUploadDatabaseWithTheFieldsCleared()
         {
             Run("wait 2.5");
             var username = Device.View<EditText>("etUsername");
@@ -20,6 +22,8 @@ namespace ElraTia.Tests
             Assert.Equal(("amy", 1001L, 1, "Amy Archer"), (App.UserName, App.UserId, App.UserTypeId, App.FullName));
             Assert.NotNull(App.Token);
             Assert.Equal("", username.Text + password.Text);
+            Assert.Equal(Database.Path, App.DatabasePath);
+            Assert.True(File.Exists(App.DatabasePath));
         }
 
         [Fact]

@@ -1,5 +1,3 @@
-using System.IO;
-using ElraTia.Droid;
 using Xunit;
 
 namespace ElraTia.Tests
@@ -15,15 +13,6 @@ namespace ElraTia.Tests
             Assert.Contains("SplashActivity", Run("back"));
 
             Assert.Contains("LoginActivity", Run("wait 2.5"));
-        }
-
-        [Fact]
-        public void AmbassadorSignIn_OpensTheMainScreenOverTheUploadDatabase()
-        {
-            Assert.Contains("MainActivity", SignIn());
-
-            Assert.Equal(Database.Path, App.DatabasePath);
-            Assert.True(File.Exists(App.DatabasePath));
         }
     }
 }

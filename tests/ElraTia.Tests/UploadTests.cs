@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using Android.OS;
@@ -44,10 +43,10 @@ namespace ElraTia.Tests
             return Row(App.FileName);
         }
 
-        /// <summary>The device's own 5 s clip, padded with a free box to at least this many bytes.</summary>
+        /// <summary>A 5 s clip, padded with a free box to at least this many bytes.</summary>
         protected static byte[] Clip(int size = 0)
         {
-            var clip = (byte[])typeof(Device).Assembly.GetType("AndroidDevice.Assets").GetMethod("Mp4", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { 5 });
+            var clip = CameraTest.MovieHeader(5000);
             var pad = Math.Max(0, size - clip.Length);
             return pad < 8 ? clip : clip.Concat(BitConverter.GetBytes(pad).Reverse()).Concat("free"u8.ToArray()).Concat(new byte[pad - 8]).ToArray();
         }
@@ -94,29 +93,18 @@ namespace ElraTia.Tests
         public UploadTests(ServerFixture server) : base(server) { }
 
         [Fact]
-        public void SaveWithWifi_OpensThankYouWhileTheQueuedUploadRuns()
+        public void SaveWithWifi_OpensThankYouWhileThePictureThenTheVideoGoOutWithTheirMetadata_ThenTheRowLeaves()
         {
             var row = RecordVideo();
             PatchDelay = TimeSpan.FromSeconds(12);
 
-            Assert.Contains("ThankYouActivity", Run("tap btnSave"));
+            var saved = Run("tap btnSave");
+            Assert.Contains("ThankYouActivity", saved);
             Assert.True(GlobalUploadAsyncTask.IsCurrentlyUploading(row));
             Assert.Equal(EnumUploadStatus.UploadInProgress, Row(row.FileName).Status);
 
             PatchDelay = TimeSpan.Zero;
-            Run("wait");
-            Assert.Null(Row(row.FileName));
-            Assert.Equal(File.ReadAllBytes(Local(row.FileName + ".mp4")), Arrived(row.FileName + ".mp4").Bytes);
-        }
-
-        [Fact]
-        public void SavedVideo_SendsThePictureThenTheVideoWithTheirMetadata_ThenLeavesTheDatabase()
-        {
-            var row = RecordVideo();
-
-            var screen = Run("tap btnSave");
-
-            Assert.Equal(new[] { "Amy picture", "Amy video" }, Notified(screen));
+            Assert.Equal(new[] { "Amy picture", "Amy video" }, Notified(saved + Run("wait")));
             Assert.Null(Row(row.FileName));
             foreach (var (file, type, length) in new[] { (row.FileName + ".jpg", "image/jpeg", "0:00"), (row.FileName + ".mp4", "video/mp4", "00:05") })
             {

@@ -39,7 +39,6 @@ namespace AndroidDevice
         readonly string _appTheme;
         readonly HashSet<string> _declared = new HashSet<string>(), _granted = new HashSet<string>(), _denied = new HashSet<string>();
         readonly List<string> _toasts = new List<string>(), _opened = new List<string>();
-        readonly SortedDictionary<int, Notification> _notifications = new SortedDictionary<int, Notification>();
         readonly List<KeyValuePair<int, Notification>> _notified = new List<KeyValuePair<int, Notification>>();
         int _tasks;
         bool _layoutPending, _drawPending, _inLayout, _stopped;
@@ -78,7 +77,6 @@ namespace AndroidDevice
                 ?? throw new FileNotFoundException("No AndroidManifest.xml beside " + app.Location);
             var manifest = XDocument.Load(manifestFile).Root;
             Package = (string)manifest.Attribute("package");
-            VersionCode = (int?)manifest.Attribute(AndroidNs + "versionCode") ?? 0;
             VersionName = (string)manifest.Attribute(AndroidNs + "versionName");
             _appTheme = (string)manifest.Element("application")?.Attribute(AndroidNs + "theme");
             foreach (var permission in manifest.Elements("uses-permission").Select(p => (string)p.Attribute(AndroidNs + "name")))
@@ -96,7 +94,6 @@ namespace AndroidDevice
         public string Root { get; }
         public string Package { get; }
         public string VersionName { get; }
-        public int VersionCode { get; }
         public Exception CrashError { get; private set; }
 
         // What the device is set to; the system services report it.
@@ -449,14 +446,13 @@ namespace AndroidDevice
         /// <summary>From Android 8 a notification whose channel was never created is dropped.</summary>
         internal void Notify(int id, Notification notification)
         {
-            lock (_notifications)
+            lock (_notified)
             {
                 if (SdkInt >= 26 && !Channels.Contains(notification.ChannelId))
                 {
                     Android.Util.Log.Error("NotificationService", "No Channel found for pkg=" + Package + ", channelId=" + notification.ChannelId);
                     return;
                 }
-                _notifications[id] = notification;
                 _notified.Add(new KeyValuePair<int, Notification>(id, notification));
             }
         }

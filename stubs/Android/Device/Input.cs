@@ -183,14 +183,16 @@ namespace AndroidDevice
         static string Select(Spinner spinner, string item)
         {
             if (!spinner.Enabled || !spinner.Clickable || !spinner.PerformClick()) return "ignored: the spinner did not open its list";
-            var adapter = spinner.Adapter;
-            var items = Enumerable.Range(0, Math.Max(0, adapter.Count)).Select(i => adapter.GetItem(i)?.ToString()).ToList();
-            var position = items.IndexOf(item);
-            if (position < 0 && int.TryParse(item, out var number) && number >= 0 && number < items.Count) position = number;
+            var items = ItemTexts(spinner.Adapter);
+            var position = Array.IndexOf(items, item);
+            if (position < 0 && int.TryParse(item, out var number) && number >= 0 && number < items.Length) position = number;
             if (position < 0) return "no item \"" + item + "\" in the list: " + string.Join(" | ", items);
             spinner.SetSelection(position);
             return null;
         }
+
+        static string[] ItemTexts(ISpinnerAdapter adapter) =>
+            Enumerable.Range(0, Math.Max(0, adapter.Count)).Select(i => adapter.GetItem(i)?.ToString()).ToArray();
 
         /// <summary>A fling (400 px in 100 ms unless given) through the view's touch listener.</summary>
         static string Swipe(View view, string direction, float distance, long millis)
@@ -270,12 +272,14 @@ namespace AndroidDevice
             return "no menu item or button " + id;
         }
 
+        static readonly string[] ButtonNames = { "positive", "negative", "neutral" };
+
         string DialogButton(string which)
         {
             var dialog = Dialogs.LastOrDefault(d => d.Owner == Top) ?? throw new InputException("no dialog is shown");
-            var index = Array.IndexOf(new[] { "positive", "negative", "neutral" }, which);
+            var index = Array.IndexOf(ButtonNames, which);
             if (index < 0 || dialog.Buttons[index] == null) return "the dialog has no " + which + " button";
-            dialog.Handlers[index]?.Invoke(dialog, new DialogClickEventArgs(-1 - index));
+            dialog.Handlers[index]?.Invoke(dialog, new DialogClickEventArgs());
             DismissDialog(dialog);
             return null;
         }
@@ -294,7 +298,7 @@ namespace AndroidDevice
                 Describe(top.Window.DecorView, "  ", false, s);
                 foreach (var dialog in Dialogs.Where(d => d.Owner == top))
                     s.AppendLine("dialog " + Quote(dialog.Title) + ": " + Quote(dialog.Message) + (dialog.Cancelable ? "" : " [not cancelable]") + "  "
-                        + string.Join(" | ", new[] { "positive", "negative", "neutral" }.Select((b, i) => dialog.Buttons[i] == null ? null : b + " " + Quote(dialog.Buttons[i])).Where(b => b != null)));
+                        + string.Join(" | ", ButtonNames.Select((b, i) => dialog.Buttons[i] == null ? null : b + " " + Quote(dialog.Buttons[i])).Where(b => b != null)));
                 if (_prompt != null) s.AppendLine("permission prompt: " + string.Join(", ", _prompt.Asked) + " (allow / deny)");
             }
             lock (_toasts)
@@ -302,7 +306,7 @@ namespace AndroidDevice
                 foreach (var toast in _toasts) s.AppendLine("toast " + Quote(toast));
                 _toasts.Clear();
             }
-            lock (_notifications)
+            lock (_notified)
             {
                 foreach (var n in _notified) s.AppendLine("notification " + n.Key + " " + Quote(n.Value.Title) + ": " + Quote(n.Value.Text));
                 _notified.Clear();
@@ -336,7 +340,7 @@ namespace AndroidDevice
                         var adapter = spinner.Adapter;
                         if (spinner.SelectedItemPosition >= 0 && adapter.GetView(spinner.SelectedItemPosition, null, spinner) is TextView shown)
                             line.Append(shown.Text == "" && shown.Hint != null ? "  shows hint " + Quote(shown.Hint) : "  shows " + Quote(shown.Text));
-                        line.Append("  items " + string.Join(" | ", Enumerable.Range(0, Math.Max(0, adapter.Count)).Select(i => Quote(adapter.GetItem(i)?.ToString()))));
+                        line.Append("  items " + string.Join(" | ", ItemTexts(adapter).Select(Quote)));
                         break;
                     case TextView text:
                         line.Append("  " + Quote(text.Text) + (text.Text == "" && text.Hint != null ? " hint " + Quote(text.Hint) : ""));

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using System.Xml.Linq;
 using Android.App;
 using Android.OS;
 using Android.Util;
@@ -53,16 +52,7 @@ namespace AndroidDevice
         public void AddCallback(ISurfaceHolderCallback callback) => Callbacks.Add(callback);
     }
 
-    sealed class XmlAttributes : Java.Lang.Object, IAttributeSet
-    {
-        readonly XElement _element;
-        internal XmlAttributes(XElement element) { _element = element; }
-
-        public int AttributeCount => _element.Attributes().Count();
-
-        public string GetAttributeValue(string namespaceURI, string name) =>
-            _element.Attribute(XName.Get(name, namespaceURI ?? ""))?.Value;
-    }
+    sealed class XmlAttributes : Java.Lang.Object, IAttributeSet { }
 
     /// <summary>Portrait shows at rotation 0, landscape at 90, as on a phone-shaped display.</summary>
     sealed class WindowManager : Java.Lang.Object, IWindowManager

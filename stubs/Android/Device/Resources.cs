@@ -109,6 +109,8 @@ namespace AndroidDevice
             return Create(XDocument.Load(file, LoadOptions.SetLineInfo).Root, context);
         }
 
+        View Inflate(string layout, Context context) => Inflate(_ids.GetValueOrDefault("layout/" + layout.Replace("@layout/", ""), 0), context);
+
         /// <summary>Menu items in order; one with an actionLayout gets that layout as its action view.</summary>
         internal void InflateMenu(int menuId, Menu menu, Activity activity)
         {
@@ -117,7 +119,7 @@ namespace AndroidDevice
             foreach (var item in XDocument.Load(file).Root.Descendants("item"))
             {
                 var layout = Attr(item, "actionLayout") ?? (string)item.Attribute(XName.Get("actionLayout", AppNs));
-                var actionView = layout == null ? null : Inflate(_ids.GetValueOrDefault("layout/" + layout.Replace("@layout/", ""), 0), activity);
+                var actionView = layout == null ? null : Inflate(layout, activity);
                 menu.Items.Add(new MenuItem(ParseId(Attr(item, "id")), Resolve(Attr(item, "title")), actionView));
             }
         }
@@ -127,7 +129,7 @@ namespace AndroidDevice
             var tag = e.Name.LocalName;
             if (tag == "include")
             {
-                var included = Inflate(_ids.GetValueOrDefault("layout/" + ((string)e.Attribute("layout")).Replace("@layout/", ""), 0), context);
+                var included = Inflate((string)e.Attribute("layout"), context);
                 if (Attr(e, "id") != null) included.Id = ParseId(Attr(e, "id"));
                 return included;
             }
@@ -136,7 +138,7 @@ namespace AndroidDevice
             try
             {
                 view = (View)Activator.CreateInstance(type ?? throw new ArgumentException("no such class"),
-                    BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { context, new XmlAttributes(e) }, null);
+                    BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { context, new XmlAttributes() }, null);
             }
             catch (Exception ex)
             {
