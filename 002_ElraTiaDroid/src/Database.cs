@@ -13,6 +13,7 @@ namespace ElraTia.Droid
         /// </summary>
         static string _path;
         static SQLite.SQLiteConnection _connection;
+        static readonly object _connectionLock = new object();
 
         /// <summary>
         /// Must be set before Path or Connection is first read, since the lookup calls into it.
@@ -75,9 +76,10 @@ namespace ElraTia.Droid
                         fallbackFolder = fallbackFolder + "/" + Context.PackageName + "/" + childFolder;
                         externalPath = new Java.IO.File(fallbackFolder);
                        
+                        // Mkdirs also creates the package folder above it.
                         if (!externalPath.Exists())
                         {
-                            externalPath.Mkdir();
+                            externalPath.Mkdirs();
                         }
 
                     }
@@ -95,10 +97,10 @@ namespace ElraTia.Droid
 
         public static SQLite.SQLiteConnection Connection
         {
-            // Opened once and reused. FullMutex serializes calls from the upload thread and the
-            // UI.
-            get => _connection ?? (_connection = new SQLite.SQLiteConnection(Path,
-                SQLite.SQLiteOpenFlags.ReadWrite | SQLite.SQLiteOpenFlags.Create | SQLite.SQLiteOpenFlags.FullMutex, true));
+            // Opened once, under a lock so the upload thread and the UI never open two, and
+            // reused. FullMutex serializes calls from the upload thread and the UI.
+            get { lock (_connectionLock) return _connection ?? (_connection = new SQLite.SQLiteConnection(Path,
+                SQLite.SQLiteOpenFlags.ReadWrite | SQLite.SQLiteOpenFlags.Create | SQLite.SQLiteOpenFlags.FullMutex, true)); }
         }
     }
 

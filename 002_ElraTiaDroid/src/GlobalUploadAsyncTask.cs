@@ -131,7 +131,7 @@ namespace ElraTia.Droid
                     _currentlyRunningTask = newTask;
                     newTask.Execute();
                 }
-                else if (task == null && _currentlyRunningTask != null)
+                else if (_currentlyRunningTask != null && task != _currentlyRunningTask)
                 {
                     Toast.MakeText(Application.Context, "Please pause or finish the current upload before beginning another upload", ToastLength.Short).Show();
                 }

@@ -139,6 +139,14 @@ namespace Java.IO
             return true;
         }
 
+        /// <summary>Creates the folder with any missing parents: false when it already exists.</summary>
+        public bool Mkdirs()
+        {
+            if (Exists()) return false;
+            System.IO.Directory.CreateDirectory(Path);
+            return true;
+        }
+
         public override string ToString() => Path;
     }
 

@@ -23,7 +23,7 @@ namespace RallaTixServer
 {
     /// <summary>
     /// Start settings (arguments, e.g. --FailAll true, or environment variables): urls (loopback
-    /// only, default http://127.0.0.1:5080), FailAll, PatchDelayMs, UploadsFolder.
+    /// only, default http://127.0.0.1:5080), FailAll, PatchDelayMs, AbsoluteLocation, UploadsFolder.
     /// </summary>
     public class Server
     {
@@ -44,6 +44,11 @@ namespace RallaTixServer
         /// Each PATCH waits this long before its chunk is kept (start setting PatchDelayMs).
         /// </summary>
         public static TimeSpan PatchDelay { get; set; }
+
+        /// <summary>
+        /// A new upload's Location is its full URL instead of its path (start setting AbsoluteLocation).
+        /// </summary>
+        public static bool AbsoluteLocation { get; set; }
 
         private Server(Data data, string uploadsFolder)
         {
@@ -86,6 +91,7 @@ namespace RallaTixServer
 
             FailAll = config.GetValue<bool>("FailAll");
             PatchDelay = TimeSpan.FromMilliseconds(config.GetValue<int>("PatchDelayMs"));
+            AbsoluteLocation = config.GetValue<bool>("AbsoluteLocation");
             var uploadsFolder = config["UploadsFolder"] ?? Path.Combine(Path.GetTempPath(), "RallaTixUploads");
             Directory.CreateDirectory(uploadsFolder);
             var dataJson = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json"));
@@ -198,7 +204,7 @@ namespace RallaTixServer
             File.WriteAllBytes(BytesPath(id), Array.Empty<byte>());
             var upload = new Upload(length, request.Headers["OperatingSystem"], user.Username, metadata);
             File.WriteAllText(Path.Combine(_uploadsFolder, id + ".json"), JsonSerializer.Serialize(upload));
-            response.Headers.Location = "/uploads/" + id;
+            response.Headers.Location = (AbsoluteLocation ? request.Scheme + "://" + request.Host : "") + "/uploads/" + id;
             return Results.StatusCode(StatusCodes.Status201Created);
         }
 

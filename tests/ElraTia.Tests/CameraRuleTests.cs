@@ -8,6 +8,7 @@ using Android.OS;
 using Android.Views;
 using ElraTia.Droid.Enums;
 using ElraTia.Droid.Listeners;
+using ElraTia.Droid.Services;
 using ElraTia.Droid.Services.Interfaces;
 using Xunit;
 
@@ -49,6 +50,21 @@ namespace ElraTia.Tests
             Device.WaitIdle(TimeSpan.FromSeconds(5));
 
             Assert.Equal((next, call), (service.State, service.Calls));
+        }
+
+        [Fact]
+        public void StateListener_ACameraLostBeforeItOpened_ReleasesTheLockAndHoldsNone()
+        {
+            var camera = new Opened();
+            ((CameraManager)Device.Activity.GetSystemService(Context.CameraService)).OpenCamera("1", camera, null);
+            Device.WaitIdle(TimeSpan.FromSeconds(5));
+            var service = new PictureService();
+            service.CameraLock.Acquire();
+
+            new PictureCameraStateListener(service).OnDisconnected(camera.Device);
+
+            Assert.True(service.CameraLock.TryAcquire());
+            Assert.Null(service.Camera);
         }
 
         sealed class Opened : CameraDevice.StateCallback

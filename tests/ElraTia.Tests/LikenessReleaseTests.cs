@@ -64,14 +64,18 @@ namespace ElraTia.Tests
         }
 
         [Fact]
-        public void Accept_CameraDenied_ToastsThenAcceptAsksAgainWithTheReason()
+        public void Accept_CameraDenied_ToastsThenAcceptAsksAgainWithTheReasonForTheSameRow()
         {
             SignIn();
             Run("tap btnArrow", "tap button_Accept");
 
             Assert.Contains("toast \"Permission denied to read your Camera\"", Run("deny"));
+            var fileName = App.FileName;
             Assert.Contains("The camera permission is needed", Run("tap button_Accept"));
             Assert.Contains("== PictureActivity ==", Run("dialog neutral", "allow"));
+            // The second Accept goes on with the row the first one made.
+            Assert.Equal(fileName, Assert.Single(_gateway.GetUploadsForUser("amy", Database.Connection)).FileName);
+            Assert.Equal(fileName, App.FileName);
         }
 
         [Fact]

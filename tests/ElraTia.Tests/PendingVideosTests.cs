@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using ElraTia.Droid;
+using ElraTia.Droid.Clients;
+using ElraTia.Droid.Services;
 using Xunit;
 
 namespace ElraTia.Tests
@@ -69,7 +71,7 @@ namespace ElraTia.Tests
         }
 
         [Fact]
-        public void WhileOneRuns_ResumingAnotherToastsBusy_AndSwipesRemoveTheShownRowsUploads()
+        public void WhileOneRuns_ResumingAnotherOrAQueuedOneToastsBusy_AndSwipesRemoveTheShownRowsUploads()
         {
             SignIn();
             var ann = BuildRow("Ann");
@@ -81,16 +83,22 @@ namespace ElraTia.Tests
             // Ann's upload runs, held at its first chunk; the list refreshes meanwhile.
             Run("tap btnViewPendingVideos", "tap BtnPlayUpload#0");
             Assert.Contains("toast \"Please pause or finish the current upload before beginning another upload\"", Run("tap BtnPlayUpload#1"));
+            // Bea's upload queued behind Ann's, as a Save does, still waits for it.
+            var beaTask = new UploadVideoAsyncTask(new TusClient(), new DeviceService(), bea, Gateway);
+            GlobalUploadAsyncTask.AddUpload(beaTask);
+            Assert.Contains("toast \"Please pause or finish the current upload before beginning another upload\"", Run("tap BtnPlayUpload#1"));
+            Assert.True(GlobalUploadAsyncTask.IsCurrentlyUploading(ann));
 
             var list = Run("swipe-row 0 left");
             Assert.Contains("1 rows", list);
             Assert.Contains("progress 0", list);
-            Assert.Empty(GlobalUploadAsyncTask.CurrentUploads);
+            Assert.Equal(new[] { beaTask }, GlobalUploadAsyncTask.CurrentUploads);
             Assert.Null(Row(ann.FileName));
             Assert.NotNull(Row(bea.FileName));
 
             Assert.Contains("0 rows", Run("swipe-row 0 right"));
             Assert.Null(Row(bea.FileName));
+            Assert.Empty(GlobalUploadAsyncTask.CurrentUploads);
         }
     }
 }

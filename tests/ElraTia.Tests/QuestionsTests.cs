@@ -31,13 +31,17 @@ namespace ElraTia.Tests
             Assert.Contains("tvQuestions  TextView  \"" + afterTap, Run("tap tvQuestions"));
         }
 
-        [Fact]
-        public void Record_ADeniedPermission_ToastsAndLeavesRecordUsable()
+        /// <summary>A cancelled request answers with no results, which counts as a denial.</summary>
+        [Theory]
+        [InlineData("deny")]
+        [InlineData("cancel")]
+        public void Record_ADeniedPermission_ToastsAndLeavesRecordUsable(string answer)
         {
             SignIn();
             Run(Steps.ToQuestions);
 
-            var screen = Run("tap btnRecord", "deny");
+            var screen = Run("tap btnRecord", answer);
+            Assert.Contains("== VideoExplainActivity ==", screen);
             Assert.Contains("toast \"Permission denied\"", screen);
             Assert.Contains("btnRecord  ImageButton\n", screen);
         }

@@ -18,8 +18,11 @@ namespace ElraTia.Tests
         private readonly UserWebClient _users = new UserWebClient();
         private readonly RallaTixWebClient _rallaTix = new RallaTixWebClient();
 
+        private readonly ServerFixture _fixture;
+
         public RallaTixServerTests(ServerFixture fixture)
         {
+            _fixture = fixture;
             App.OSType = EnumOSType.Android;
             App.VersionCode = "1.0";
         }
@@ -81,6 +84,15 @@ namespace ElraTia.Tests
             Server.FailAll = true;
             Assert.True((await Amy("secret1")).WSThrewException);
             Assert.True((await Carl("secret3")).WSThrewException);
+        }
+
+        [Fact]
+        public async Task AnotherErrorStatusThrew_AndAnUnreachableServiceFailedToConnect()
+        {
+            Assert.True((await Call<LoginDto>(cb => _users.AmbassadorLogin(_fixture.BaseUrl + "/none", "amy", "secret1", cb))).WSThrewException);
+            Assert.True((await Call<LikenessReleaseFormDto>(cb => _rallaTix.GetLikenessReleaseForm(_fixture.BaseUrl + "/none", cb))).WSThrewException);
+            Assert.True((await Call<LoginDto>(cb => _users.AmbassadorLogin(ServerFixture.ClosedUrl, "amy", "secret1", cb))).WSConnectionFailed);
+            Assert.True((await Call<LikenessReleaseFormDto>(cb => _rallaTix.GetLikenessReleaseForm(ServerFixture.ClosedUrl, cb))).WSConnectionFailed);
         }
 
         [Fact]

@@ -46,6 +46,7 @@ namespace ElraTia.Tests
         [InlineData(false, "offline", "\"No internet connection. Please connect and try again.\"")]
         [InlineData(false, "wrong", "\"Wrong username or password.\"")]
         [InlineData(false, "failing", "\"Could not reach the sign-in service. Please try again.\"")]
+        [InlineData(false, "unreachable", "\"Could not reach the sign-in service. Please try again.\"")]
         [InlineData(false, "old", "This version of the app is no longer supported.")]
         [InlineData(true, "empty", "\"Please enter a username and password.\"")]
         [InlineData(true, "offline", "\"No internet connection. Please connect and try again.\"")]
@@ -63,9 +64,11 @@ namespace ElraTia.Tests
             Device.Network = cause == "offline" ? DeviceNetwork.Offline : DeviceNetwork.Wifi;
             RallaTixServer.Server.FailAll = cause == "failing";
             if (cause == "old") App.VersionCode = "0.9";
+            var url = Config.AMBASSADOR_WS_URL;
+            if (cause == "unreachable") System.Environment.SetEnvironmentVariable("AMBASSADOR_WS_URL", ServerFixture.ClosedUrl + "/api/v2");
             string screen;
             try { screen = Run("tap " + ids[2], "wait"); }
-            finally { RallaTixServer.Server.FailAll = false; }
+            finally { RallaTixServer.Server.FailAll = false; System.Environment.SetEnvironmentVariable("AMBASSADOR_WS_URL", url); }
 
             Assert.Contains(coworker ? "== LoginCoworkerActivity ==" : "== LoginActivity ==", screen);
             Assert.Contains(reason, screen);

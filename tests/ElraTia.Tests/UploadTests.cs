@@ -11,6 +11,7 @@ using ElraTia.Droid.Clients;
 using ElraTia.Droid.Services;
 using ElraTia.Enums;
 using ElraTia.Gateways;
+using ElraTia.Includes.Classes;
 using ElraTia.Models;
 using Xunit;
 
@@ -137,6 +138,41 @@ namespace ElraTia.Tests
             Assert.Equal(new[] { "Ann picture", "Ann video", "Bea picture", "Bea video", "Cy picture", "Cy video" }, Notified(Run("wait")));
             Assert.All(rows, row => Assert.Null(Row(row.FileName)));
             Assert.Empty(GlobalUploadAsyncTask.CurrentUploads);
+        }
+
+        [Fact]
+        public void AServerGivingFullUploadUrls_GetsTheBytesAtThem()
+        {
+            SignIn();
+            var row = BuildRow("Ann");
+            RallaTixServer.Server.AbsoluteLocation = true;
+            try { Run("tap btnViewPendingVideos", "tap BtnPlayUpload"); }
+            finally { RallaTixServer.Server.AbsoluteLocation = false; }
+
+            Assert.Null(Row(row.FileName));
+            Assert.Equal(Clip(), Arrived(row.FileName + ".mp4").Bytes);
+        }
+
+        [Fact]
+        public void AStoredVideoUploadTheServerFailsHalfWay_StaysPendingWithoutTheDoneNotice()
+        {
+            SignIn();
+            var row = BuildRow("Ann");
+            var clip = new FileInfo(Local(row.FileName + ".mp4"));
+            File.WriteAllBytes(clip.FullName, Clip(3 << 20));
+            var url = new TusClient().Create(Config.RALLATIX_WS_RESUMABLE_UPLOAD_URL, clip, "1001", "1", "Ann", "Archer", "", "11", "101", "00:05", App.Token, "0");
+            row.VideoUploadGuid = url.Substring(url.LastIndexOf('/') + 1);
+            Gateway.Update(row, Database.Connection);
+            var client = new TusClient();
+            // The server fails from the clip's second chunk on.
+            client.Uploading += (sent, total) => RallaTixServer.Server.FailAll = total > 1 << 20;
+
+            string screen;
+            try { GlobalUploadAsyncTask.AddUpload(new UploadVideoAsyncTask(client, new DeviceService(), row, Gateway)); screen = Run("wait"); }
+            finally { RallaTixServer.Server.FailAll = false; }
+
+            Assert.Equal(new[] { "Ann picture" }, Notified(screen));
+            Assert.Equal(EnumUploadStatus.UploadInProgress, Row(row.FileName).Status);
         }
 
         [Fact]

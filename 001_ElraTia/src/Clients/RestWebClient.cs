@@ -20,9 +20,9 @@ namespace ElraTia.Clients
     {
         public async Task ExecuteWebClientCall(string url, UsernameTokenDto usernameTokenDto, Action<WSJsonDto> callback)
         {
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             // One-minute timeout; when it runs out, HttpClient raises TaskCanceledException, which
-            // is reported as a connection failure.
+            // is reported as a connection failure, as is a host that cannot be reached.
             httpClient.Timeout = new TimeSpan(0, 1, 0);
             
             if (usernameTokenDto != null)
@@ -43,16 +43,16 @@ namespace ElraTia.Clients
 
             try
             {
-                var response = await httpClient.GetAsync(url).ConfigureAwait(false);
+                using var response = await httpClient.GetAsync(url).ConfigureAwait(false);
                 IEnumerable<string> valuesReturned;
                 // The version header is checked before the status code, so it wins even on a 500
-                // response.
+                // response. Any other error status is reported as the service throwing.
                 if (response.Headers.TryGetValues("AppVersionNotSupported", out valuesReturned))
                 {
                     wsJsonDto.AppVersionNotSupported = true;
                     callback(wsJsonDto);
                 }
-                else if (response.StatusCode == HttpStatusCode.InternalServerError)
+                else if (!response.IsSuccessStatusCode)
                 {
                     wsJsonDto.WSThrewException = true;
                     callback(wsJsonDto);
@@ -73,7 +73,7 @@ namespace ElraTia.Clients
                     callback(wsJsonDto);
                 }
             }
-            catch (TaskCanceledException)
+            catch (Exception ex) when (ex is TaskCanceledException || ex is HttpRequestException)
             {
                 wsJsonDto.WSConnectionFailed = true;
                 callback(wsJsonDto);
@@ -86,7 +86,7 @@ namespace ElraTia.Clients
         public async Task ExecutePostWebClientCall(string url, object postDto, UsernameTokenDto usernameTokenDto, Action<WSJsonDto> callback)
         {
 
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             httpClient.Timeout = new TimeSpan(0, 1, 0);
             if (usernameTokenDto != null)
             {
@@ -111,14 +111,14 @@ namespace ElraTia.Clients
 
             try
             {
-                var response = await httpClient.PostAsync(url, content).ConfigureAwait(false);
+                using var response = await httpClient.PostAsync(url, content).ConfigureAwait(false);
                 IEnumerable<string> valuesReturned;
                 if (response.Headers.TryGetValues("AppVersionNotSupported", out valuesReturned))
                 {
                     wsJsonDto.AppVersionNotSupported = true;
                     callback(wsJsonDto);
                 }
-                else if (response.StatusCode == HttpStatusCode.InternalServerError)
+                else if (!response.IsSuccessStatusCode)
                 {
                     wsJsonDto.WSThrewException = true;
                     callback(wsJsonDto);
@@ -137,7 +137,7 @@ namespace ElraTia.Clients
                     callback(wsJsonDto);
                 }
             }
-            catch (TaskCanceledException)
+            catch (Exception ex) when (ex is TaskCanceledException || ex is HttpRequestException)
             {
                 wsJsonDto.WSConnectionFailed = true;
                 callback(wsJsonDto);

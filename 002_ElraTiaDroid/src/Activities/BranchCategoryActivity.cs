@@ -442,10 +442,11 @@ namespace ElraTia.Droid.Activities
         /// </summary>
         private void GetBranchesForBusinessLine(int businessLineId)
         {
-            // With no connection, no request is made. The spinner keeps whatever hint is current,
-            // so it will not retry by itself.
+            // With no connection, no request is made. The spinner shows the failure hint, so a
+            // touch retries.
             if (!_deviceService.HasConnection(true))
             {
+                ReloadBranchSpinnerData(Resource.String.no_branch_data_for_business_line, null);
                 ShowNoConnectionAlert();
                 return;
             }
@@ -456,7 +457,9 @@ namespace ElraTia.Droid.Activities
             {
                 await _rallaTixWebClient.GetBranchesForBusinessLine(Config.RALLATIX_WS_URL, businessLineId, getBranchesResultDto => RunOnUiThread(() =>
                 {
-                    LoadBranchDropDownData(getBranchesResultDto);
+                    // A late answer for a business line no longer selected is dropped.
+                    if (businessLineId == _businessLineDto.Id)
+                        LoadBranchDropDownData(getBranchesResultDto);
                 }));
             });
         }
@@ -469,6 +472,7 @@ namespace ElraTia.Droid.Activities
         {
             if (!_deviceService.HasConnection(true))
             {
+                ReloadCategorySpinnerData(Resource.String.rl_activity_category_no_categories, null);
                 ShowNoConnectionAlert();
                 return;
             }

@@ -100,8 +100,8 @@ namespace ElraTia.Droid.Activities
 			swipeListener.SwipeDown += () => { };
 			_layout.SetOnTouchListener(swipeListener);
 
-			// Offline, no fetch is started and the progress bar never becomes visible; only a
-			// message is shown.
+			// Offline, no fetch is started and the progress bar is hidden; only a message is
+			// shown.
 			if (_deviceService.HasConnection(true))
 			{
 				_progressBar.Visibility = ViewStates.Visible;
@@ -119,6 +119,7 @@ namespace ElraTia.Droid.Activities
 			else
 			{
 				// This message only sets text; Accept remains disabled.
+				this._progressBar.Visibility = ViewStates.Gone;
 				this._tvLikenessReleaseForm.SetText(Resource.String.No_Internet_Record_Offline, TextView.BufferType.Normal);
 			}
 		}
@@ -226,6 +227,12 @@ namespace ElraTia.Droid.Activities
 					return;
 				}
 				
+				// The row an earlier Accept made (the camera then denied) stays this submission's.
+				if (App.UserName != null && App.FileName != null)
+				{
+					RequestPermissions();
+					return;
+				}
 				// With no signed-in user name, nothing is created and _canClick stays false until
 				// the next resume.
 				if (App.UserName != null)

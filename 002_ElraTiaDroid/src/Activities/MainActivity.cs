@@ -203,8 +203,12 @@ namespace ElraTia.Droid.Activities
 
         private void OnSwipe()
         {
-            // The swipe path skips the _canClick guard the arrow button uses.
-            StartActivity(typeof(LikenessReleaseActivity));
+            // The swipe path takes the same _canClick guard the arrow button uses.
+            if (_canClick)
+            {
+                _canClick = false;
+                StartActivity(typeof(LikenessReleaseActivity));
+            }
         }
         #endregion
     }

@@ -15,6 +15,8 @@ namespace ElraTia.Droid.Activities
     [Activity(MainLauncher = true, NoHistory = true, Theme = "@style/AppTheme.Launcher", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
     public class SplashActivity : Activity
     {
+        private bool _startupStarted;
+
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
@@ -24,9 +26,13 @@ namespace ElraTia.Droid.Activities
         protected override void OnResume()
         {
             base.OnResume();
-            // Runs on a pool thread, so the wait doesn't block the UI; it runs again on every
-            // resume.
-            new Task(() => { SimulateStartup(); }).Start();
+            // Runs on a pool thread, so the wait doesn't block the UI; it runs once, however
+            // often the splash resumes.
+            if (!_startupStarted)
+            {
+                _startupStarted = true;
+                new Task(() => { SimulateStartup(); }).Start();
+            }
         }
 
         private async void SimulateStartup()

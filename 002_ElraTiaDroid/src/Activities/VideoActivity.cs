@@ -188,16 +188,19 @@ namespace ElraTia.Droid.Activities
         }
 
         /// <summary>
-        /// System.Timers raises Elapsed on a pool thread, not the UI thread. Unlike the tap path,
-        /// it leaves _recording true until the next resume.
+        /// System.Timers raises Elapsed on a pool thread, so the stop is handed to the UI thread.
+        /// Unlike the tap path, it leaves _recording true until the next resume.
         /// </summary>
         private void TimerOnElapsed(Object sender, ElapsedEventArgs elapsedEventArgs)
         {
-            _ringProgressBarView.Stop();
-            _videoService.StopRecording();
-            _timer.Stop();
-            // Opens the same confirm screen as a manual stop.
-            StartActivity(typeof(VideoConfirmActivity));
+            RunOnUiThread(() =>
+            {
+                _ringProgressBarView.Stop();
+                _videoService.StopRecording();
+                _timer.Stop();
+                // Opens the same confirm screen as a manual stop.
+                StartActivity(typeof(VideoConfirmActivity));
+            });
         }
 
         private void BackClicked(Object sender, EventArgs eventArgs)

@@ -272,13 +272,14 @@ namespace ElraTia.Droid.Activities
         }
 
         /// <summary>
-        /// Any single denial cancels the start of recording; all permissions must be granted.
+        /// Any single denial cancels the start of recording; all permissions must be granted. An
+        /// empty result, as on a cancelled request, counts as denied.
         /// </summary>
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
         {
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
 
-            foreach (var r in grantResults)
+            foreach (var r in grantResults.Length > 0 ? grantResults : new[] { Permission.Denied })
             {
                 if (r != Permission.Granted)
                 {

@@ -24,7 +24,11 @@ namespace ElraTia.Droid.Handlers
 
         public void NotifyCameraOpened()
         {
-            base.Notify();
+            // Notify needs the object's monitor held.
+            lock (this)
+            {
+                base.Notify();
+            }
         }
 
         /// <summary>

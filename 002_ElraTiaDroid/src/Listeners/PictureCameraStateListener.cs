@@ -22,22 +22,22 @@ namespace ElraTia.Droid.Listeners
         public override void OnDisconnected(CameraDevice camera)
         {
             _service.CameraLock.Release();
-            _service.Camera.Close();
+            camera.Close();
             _service.Camera = null;
         }
 
         /// <summary>
-        /// If no camera is held, only the lock is released. Otherwise the camera is closed and
-        /// cleared, and the activity ends.
+        /// The camera handed in is closed. If no camera is held, only the lock is released as
+        /// well. Otherwise the held camera is cleared, and the activity ends.
         /// </summary>
         public override void OnError(CameraDevice camera, [GeneratedEnum] CameraError error)
         {
             _service.CameraLock.Release();
+            camera.Close();
             if (_service.Camera == null)
             {
                 return;
             }
-            _service.Camera.Close();
             _service.Camera = null;
             _service.Activity?.Finish();
         }

@@ -55,6 +55,11 @@ namespace ElraTia.Droid.Listeners
             public override bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY)
             {
                 var result = false;
+                // The system may hand in no first event; then there is no fling to read.
+                if (e1 == null)
+                {
+                    return result;
+                }
                 try
                 {
                     var diffY = e2.GetY() - e1.GetY();

@@ -113,7 +113,9 @@ namespace ElraTia.Droid.Services
                 var videoFile = new FileInfo(App.VideoPath + Java.IO.File.Separator + _upload.FileName + ".mp4");
                 // The duration is formatted as mm:ss for the server, for example 95000 ms gives
                 // "01:35". A picture upload sends "0:00" instead.
-                var videoLength = TimeSpan.FromMilliseconds(MediaPlayer.Create(Database.Context, Android.Net.Uri.Parse(App.VideoPath + Java.IO.File.Separator + _upload.FileName + ".mp4")).Duration).ToString(@"mm\:ss");
+                var player = MediaPlayer.Create(Database.Context, Android.Net.Uri.Parse(App.VideoPath + Java.IO.File.Separator + _upload.FileName + ".mp4"));
+                var videoLength = TimeSpan.FromMilliseconds(player.Duration).ToString(@"mm\:ss");
+                player.Release();
                 var vidUploadUrl = _client.Create(Config.RALLATIX_WS_RESUMABLE_UPLOAD_URL, videoFile,
                     _upload.UserId.ToString(),
                     App.UserTypeId.ToString(),
@@ -217,7 +219,7 @@ namespace ElraTia.Droid.Services
 
         private string GetGuid(string url)
         {
-            int lastIndex = url.Length;
+            int lastIndex = url.LastIndexOf('/') + 1;
             if (url.Contains("file:///uploads/"))
                 return url.Substring("file:///uploads/".Length);
             return url.Substring(lastIndex);

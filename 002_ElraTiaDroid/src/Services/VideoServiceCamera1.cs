@@ -57,11 +57,17 @@ namespace ElraTia.Droid.Services
 
         public void StopRecording()
         {
-            _recorder.Stop();
-            _isRecording = false;
-            // After stopping, the recorder is released, so a new preview must prepare a new one
-            // before recording again.
-            ReleaseRecorder();
+            try
+            {
+                _recorder.Stop();
+            }
+            finally
+            {
+                _isRecording = false;
+                // After stopping, or a failed stop, the recorder is released, so a new preview
+                // must prepare a new one before recording again.
+                ReleaseRecorder();
+            }
         }
 
         public void OpenCamera(int width, int height)
@@ -76,8 +82,10 @@ namespace ElraTia.Droid.Services
         public void OpenCamera()
         {
             var cameraId = GetCameraId(LensFacing.Front);
-            if (cameraId != null)
-                _camera = Camera.Open(cameraId.Value);
+            // Without a front camera there is nothing to preview.
+            if (cameraId == null)
+                return;
+            _camera = Camera.Open(cameraId.Value);
             StartPreview();
         }
 
@@ -239,17 +247,20 @@ namespace ElraTia.Droid.Services
                     _recorder = new MediaRecorder();
                 var texture = new Surface(_textureView.SurfaceTexture);
                 Display display = _windowManager.DefaultDisplay;
-                // The preview orientation is reset to 0 here, overriding the rotation StartPreview
-                // applied.
-                _camera.SetDisplayOrientation(0);
+                // The preview keeps the rotation StartPreview applied.
                 _camera.Lock();
                 _camera.Unlock();
                 _recorder.SetCamera(_camera);
 
-                // Only landscape rotations set an orientation hint. In portrait, the file carries
-                // no rotation.
+                // The hint turns the front camera's frames upright for each display rotation.
                 switch (display.Rotation)
                 {
+                    case SurfaceOrientation.Rotation0:
+                        _recorder.SetOrientationHint(270);
+                        break;
+                    case SurfaceOrientation.Rotation180:
+                        _recorder.SetOrientationHint(90);
+                        break;
                     case SurfaceOrientation.Rotation90:
                         _recorder.SetOrientationHint(0);
                         break;

@@ -478,11 +478,13 @@ namespace AndroidDevice
             Pause(activity);
         });
 
-        void Answer(PermissionRequest request, bool allow)
+        /// <summary>Allows or denies the asked permissions; null cancels the request, which then answers with empty arrays.</summary>
+        void Answer(PermissionRequest request, bool? allow)
         {
-            foreach (var permission in request.Asked) (allow ? _granted : _denied).Add(permission);
+            if (allow != null) foreach (var permission in request.Asked) (allow.Value ? _granted : _denied).Add(permission);
             if (_prompt == request) _prompt = null;
-            request.Activity.OnRequestPermissionsResult(request.Code, request.Permissions, request.Permissions.Select(CheckPermission).ToArray());
+            var permissions = allow == null ? new string[0] : request.Permissions;
+            request.Activity.OnRequestPermissionsResult(request.Code, permissions, permissions.Select(CheckPermission).ToArray());
             if (request.Activity == Top && !request.Activity.Resumed) Resume(request.Activity);
         }
 

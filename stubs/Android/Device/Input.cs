@@ -20,7 +20,7 @@ namespace AndroidDevice
     {
         public const string Commands =
             "tap ID | type ID TEXT | select ID ITEM | touch ID | swipe left|right|up|down ID [PX MS] | swipe-row N left|right | back | menu ID | home | " +
-            "dialog positive|negative|neutral | allow | deny | ring | start ACTIVITY | wifi | mobile | offline | battery LEVEL [charging] | " +
+            "dialog positive|negative|neutral | allow | deny | cancel | ring | start ACTIVITY | wifi | mobile | offline | battery LEVEL [charging] | " +
             "free-space MB | camera legacy|limited|full | scene dim|bright | hd on|off | picture FILE | video FILE | wait [SECONDS] | screen | quit";
 
         /// <summary>Carries out one command, waits until the app is idle, and returns the screen (after a "! " line for a refusal).</summary>
@@ -112,8 +112,9 @@ namespace AndroidDevice
                     case "dialog": return DialogButton(Arg(1));
                     case "allow":
                     case "deny":
+                    case "cancel":
                         if (_prompt == null) return "ignored: no permission prompt";
-                        Answer(_prompt, w[0] == "allow");
+                        Answer(_prompt, w[0] == "cancel" ? null : w[0] == "allow");
                         return null;
                     case "ring":
                         foreach (var phone in CallListeners.ToList()) phone.OnCallStateChanged(CallState.Ringing, "5550100");

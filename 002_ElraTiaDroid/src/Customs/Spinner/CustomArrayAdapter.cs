@@ -30,8 +30,8 @@ namespace ElraTia.Droid.Customs.Spinner
 
         /// <summary>
         /// With one item Count stays 1, so a hint-only list still shows that item; an empty list
-        /// gives -1.
+        /// gives 0.
         /// </summary>
-        public override int Count => base.Count == 1 ? base.Count : base.Count - 1;
+        public override int Count => base.Count <= 1 ? base.Count : base.Count - 1;
     }
 }

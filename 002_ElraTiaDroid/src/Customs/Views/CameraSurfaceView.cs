@@ -84,11 +84,11 @@ namespace ElraTia.Droid.Customs.Views
 
             var parameters = _cameraService.Camera.GetParameters();
 
-            // The preview size is taken from the surface's width and height. The service's Size
-            // only decides whether one is set at all.
+            // The preview size is the service's Size, one the camera supports; without one the
+            // camera keeps its own.
             if (_cameraService.Size != null)
             {
-                parameters.SetPreviewSize(width, height);
+                parameters.SetPreviewSize(_cameraService.Size.Width, _cameraService.Size.Height);
             }
 
             this.RequestLayout();
@@ -213,15 +213,20 @@ namespace ElraTia.Droid.Customs.Views
             var display = _cameraService.WindowManager.DefaultDisplay;
 
             // Unlock hands the camera to MediaRecorder, which needs it unlocked before SetCamera.
-            _cameraService.Camera.SetDisplayOrientation(0);
+            // The preview keeps the rotation SurfaceChanged applied.
             _cameraService.Camera.Lock();
             _cameraService.Camera.Unlock();
             _recorder.SetCamera(_cameraService.Camera);
 
-            // Only the two landscape rotations set a hint. Other rotations keep the recorder's
-            // default.
+            // The hint turns the front camera's frames upright for each display rotation.
             switch (display.Rotation)
             {
+                case SurfaceOrientation.Rotation0:
+                    _recorder.SetOrientationHint(270);
+                    break;
+                case SurfaceOrientation.Rotation180:
+                    _recorder.SetOrientationHint(90);
+                    break;
                 case SurfaceOrientation.Rotation90:
                     _recorder.SetOrientationHint(0);
                     break;
@@ -232,12 +237,13 @@ namespace ElraTia.Droid.Customs.Views
 
             _recorder.SetVideoSource(VideoSource.Camera);
             _recorder.SetAudioSource(AudioSource.Mic);
-            _recorder.SetVideoEncoder(VideoEncoder.H264);
             _recorder.SetOutputFile($"{App.VideoPath}/{App.FileName}.mp4");
 
             var profile = CamcorderProfile.Get(id.Value, CamcorderQuality.Q720p);
 
+            // The profile sets the output format, which must come before any encoder.
             _recorder.SetProfile(profile);
+            _recorder.SetVideoEncoder(VideoEncoder.H264);
             _recorder.SetPreviewDisplay(Holder.Surface);
             // 90000 ms caps each recording at 90 seconds.
             _recorder.SetMaxDuration(90000);

@@ -101,7 +101,7 @@ namespace ElraTia.Droid.Customs.Views
 
                 // The animated SetProgress overload needs API 24 or later; older devices get the
                 // plain assignment.
-                if (Build.VERSION.PreviewSdkInt >= 24)
+                if ((int)Build.VERSION.SdkInt >= 24)
                 {
                     progressBar.SetProgress((int)_pendingVideosList[position].PercentageUploaded, true);
                 }

@@ -87,14 +87,15 @@ namespace ElraTia.Droid.Customs.Views
             try
             {
                 _player.SetDataSource(Context, Android.Net.Uri.Parse(App.VideoPath + "/" + App.FileName + ".mp4"));
-                // Preparation is asynchronous, so Start before it completes will not play.
-                _player.PrepareAsync();
- 
+
+                // Audio attributes apply only when set before preparation starts.
                 AudioAttributes audioAttributes = new AudioAttributes.Builder()
                         .SetLegacyStreamType(Stream.Music)
                         .Build();
  
                 _player.SetAudioAttributes(audioAttributes);
+                // Preparation is asynchronous, so Start before it completes will not play.
+                _player.PrepareAsync();
                 _player.SetScreenOnWhilePlaying(true);
                 _player.Completion += PlayerOnCompletion;
  
