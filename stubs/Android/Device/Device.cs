@@ -483,7 +483,7 @@ namespace AndroidDevice
         {
             if (allow != null) foreach (var permission in request.Asked) (allow.Value ? _granted : _denied).Add(permission);
             if (_prompt == request) _prompt = null;
-            var permissions = allow == null ? new string[0] : request.Permissions;
+            var permissions = allow == null ? Array.Empty<string>() : request.Permissions;
             request.Activity.OnRequestPermissionsResult(request.Code, permissions, permissions.Select(CheckPermission).ToArray());
             if (request.Activity == Top && !request.Activity.Resumed) Resume(request.Activity);
         }

@@ -300,7 +300,7 @@ namespace AndroidDevice
                 foreach (var dialog in Dialogs.Where(d => d.Owner == top))
                     s.AppendLine("dialog " + Quote(dialog.Title) + ": " + Quote(dialog.Message) + (dialog.Cancelable ? "" : " [not cancelable]") + "  "
                         + string.Join(" | ", ButtonNames.Select((b, i) => dialog.Buttons[i] == null ? null : b + " " + Quote(dialog.Buttons[i])).Where(b => b != null)));
-                if (_prompt != null) s.AppendLine("permission prompt: " + string.Join(", ", _prompt.Asked) + " (allow / deny)");
+                if (_prompt != null) s.AppendLine("permission prompt: " + string.Join(", ", _prompt.Asked) + " (allow / deny / cancel)");
             }
             lock (_toasts)
             {
