@@ -350,17 +350,17 @@ namespace ElraTia.Droid.Activities
                     case Resource.Id.spinnerBranch:
                         if (_businessLineDto.Id == -1)
                         {
-                            var timeTypeBuilder = new AlertDialog.Builder(this);
-                            timeTypeBuilder.SetTitle(Resource.String.empty);
-                            timeTypeBuilder.SetMessage(Resource.String.ra_example_select_bl);
-                            timeTypeBuilder.SetCancelable(false);
+                            var alertBuilder = new AlertDialog.Builder(this);
+                            alertBuilder.SetTitle(Resource.String.empty);
+                            alertBuilder.SetMessage(Resource.String.ra_example_select_bl);
+                            alertBuilder.SetCancelable(false);
 
-                            timeTypeBuilder.SetPositiveButton(Resource.String.ok, delegate(object senderAlert, DialogClickEventArgs args)
+                            alertBuilder.SetPositiveButton(Resource.String.ok, delegate(object senderAlert, DialogClickEventArgs args)
                             {
                                 _canClick = true;
                             });
 
-                            timeTypeBuilder.Create().Show();
+                            alertBuilder.Create().Show();
                         }
                         // When the failure hint is showing, touching the spinner retries the
                         // fetch. This can happen while no business line is selected, in which case
@@ -588,17 +588,17 @@ namespace ElraTia.Droid.Activities
         /// </summary>
         private void ShowNoConnectionAlert()
         {
-            var timeTypeBuilder = new AlertDialog.Builder(this);
-            timeTypeBuilder.SetTitle(Resource.String.ra_device_has_no_internet);
-            timeTypeBuilder.SetMessage(Resource.String.rl_activity_login_user_rate_limited_dialog);
-            timeTypeBuilder.SetCancelable(false);
+            var alertBuilder = new AlertDialog.Builder(this);
+            alertBuilder.SetTitle(Resource.String.ra_device_has_no_internet);
+            alertBuilder.SetMessage(Resource.String.rl_activity_login_user_rate_limited_dialog);
+            alertBuilder.SetCancelable(false);
 
-            timeTypeBuilder.SetPositiveButton(Resource.String.ok, delegate (object senderAlert, DialogClickEventArgs args)
+            alertBuilder.SetPositiveButton(Resource.String.ok, delegate (object senderAlert, DialogClickEventArgs args)
             {
                 _canClick = true;
             });
 
-            timeTypeBuilder.Create().Show();
+            alertBuilder.Create().Show();
         }
         #endregion
     }

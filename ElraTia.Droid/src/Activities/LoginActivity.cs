@@ -121,11 +121,11 @@ namespace ElraTia.Droid.Activities
             var username = _etUsername.Text.Trim();
             var password = _etPassword.Text.Trim();
 
-            var validatation = _userService.ValidateLogin(username, password);
+            var validation = _userService.ValidateLogin(username, password);
             // The validation message is shown even when validation passes, so a passing result
             // also replaces whatever error text was there before.
-            _tvLoginErrorMessage.SetText(validatation.Item2, TextView.BufferType.Normal);
-            if (!validatation.Item1)
+            _tvLoginErrorMessage.SetText(validation.Item2, TextView.BufferType.Normal);
+            if (!validation.Item1)
             {
                 _btnLogin.SetText(Resource.String.login);
                 _btnLogin.Enabled = true;

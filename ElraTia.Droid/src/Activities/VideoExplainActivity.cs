@@ -67,13 +67,13 @@ namespace ElraTia.Droid.Activities
 
             // Only a right swipe does something (closes the screen); the other directions are
             // given empty handlers.
-            var barSwipe = new SwipeListener(this);
-            barSwipe.SwipeRight += () => { this.Finish(); };
-            barSwipe.SwipeLeft += () => { };
-            barSwipe.SwipeUp += () => { };
-            barSwipe.SwipeDown += () => { };
+            var swipeListener = new SwipeListener(this);
+            swipeListener.SwipeRight += () => { this.Finish(); };
+            swipeListener.SwipeLeft += () => { };
+            swipeListener.SwipeUp += () => { };
+            swipeListener.SwipeDown += () => { };
 
-            _videoExplainLayout.SetOnTouchListener(barSwipe);
+            _videoExplainLayout.SetOnTouchListener(swipeListener);
 
             // Loads questions in the background and starts the shake animation on the record
             // button.

@@ -19,11 +19,11 @@ namespace ElraTia.Droid.Services
         #region Storage
 
         /// <summary>
-        /// Room for a new recording: Config.MininimumVideoSize megabytes free.
+        /// Room for a new recording: Config.MinimumVideoSize megabytes free.
         /// </summary>
         public bool HasSpace()
         {
-            return HasSpace(Config.MininimumVideoSize);
+            return HasSpace(Config.MinimumVideoSize);
         }
 
         /// <summary>

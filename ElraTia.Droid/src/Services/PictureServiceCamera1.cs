@@ -179,14 +179,14 @@ namespace ElraTia.Droid.Services
         /// The id is parsed as an integer because Camera.Open takes the integer index, while
         /// CameraManager lists the ids as strings.
         /// </summary>
-        private int? GetCameraId(LensFacing front)
+        private int? GetCameraId(LensFacing facing)
         {
             var cameraManager = (CameraManager)_context.GetSystemService(Context.CameraService);
 
             foreach (var cameraId in cameraManager.GetCameraIdList())
             {
                 var valueRaw = (int)cameraManager.GetCameraCharacteristics(cameraId).Get(CameraCharacteristics.LensFacing);
-                if (valueRaw == (int)front)
+                if (valueRaw == (int)facing)
                 {
                     return int.Parse(cameraId);
                 }

@@ -15,7 +15,7 @@ namespace ElraTia.Clients
         public async Task AmbassadorLogin(string url, string username, string password, Action<LoginDto> callback)
         {
             // Path is appended directly, so url must not end with a slash.
-            string authenticateAmbasssadorUrl = url + "/authenticationv2/AuthenticateAmbassador";
+            string authenticateAmbassadorUrl = url + "/authenticationv2/AuthenticateAmbassador";
 
             var ambassadorAuthenticationDto = new  AmbassadorAuthenticationDto
                 {
@@ -25,7 +25,7 @@ namespace ElraTia.Clients
 
             // The failure flags are checked in this order, and only the first set one is copied
             // onto the result.
-            await this.ExecutePostWebClientCall(authenticateAmbasssadorUrl, ambassadorAuthenticationDto, null, wsJsonDto =>
+            await this.ExecutePostWebClientCall(authenticateAmbassadorUrl, ambassadorAuthenticationDto, null, wsJsonDto =>
             {
                 var loginDto = new LoginDto();
                 if (wsJsonDto.WSConnectionFailed)

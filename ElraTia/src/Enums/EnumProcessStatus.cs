@@ -29,7 +29,7 @@ namespace ElraTia.Enums
         UploadDeleted
     }
 
-    public static class EnumProcessStatusExtenstions
+    public static class EnumProcessStatusExtensions
     {
         /// <summary>
         /// Only upload states have a label; every other status gives an empty string.

@@ -13,18 +13,18 @@ namespace ElraTia.Services
         /// Returns (true, "") when both fields are filled, otherwise false with the message to
         /// show.
         /// </summary>
-        public Tuple<bool, string> ValidateLogin(string username, string magicWord)
+        public Tuple<bool, string> ValidateLogin(string username, string password)
         {
             // Check for empty strings
             username = username.Trim();
             // Both inputs must be non-null, since Trim is called on them directly; whitespace-only
             // input counts as empty.
-            magicWord = magicWord.Trim();
+            password = password.Trim();
 
             Tuple<bool, string> ret = new Tuple<bool, string>(true, "");
             // Both-empty is checked first so the user sees one combined message instead of only
             // the username one.
-            if (username.Length == 0 && magicWord.Length == 0)
+            if (username.Length == 0 && password.Length == 0)
             {
                 ret = new Tuple<bool, string>(false, "Please enter a username and password.");
             }
@@ -32,7 +32,7 @@ namespace ElraTia.Services
             {
                 ret = new Tuple<bool, string>(false, "Please enter a username.");
             }
-            else if (magicWord.Length == 0)
+            else if (password.Length == 0)
             {
                 ret = new Tuple<bool, string>(false, "Please enter a password.");
             }

@@ -12,7 +12,7 @@ namespace ElraTia.Droid.Customs.Spinner
     public class CustomSpinner : Android.Widget.Spinner
     {
         public int ListCount;
-        private bool _Flag = false;
+        private bool _isPerformingClick = false;
         public bool CanClick = true;
 
         protected CustomSpinner(System.IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
@@ -53,7 +53,7 @@ namespace ElraTia.Droid.Customs.Spinner
             {
                 // Only during PerformClick is a selection equal to ListCount reported as 0;
                 // ListCount must be set by the caller.
-                if (_Flag && base.SelectedItemPosition == ListCount)
+                if (_isPerformingClick && base.SelectedItemPosition == ListCount)
                 {
                     return 0;
                 }
@@ -66,9 +66,9 @@ namespace ElraTia.Droid.Customs.Spinner
             // When clicks are disabled the popup is not opened and false is returned.
             if (!CanClick)
                 return false;
-            _Flag = true;
+            _isPerformingClick = true;
             bool check = base.PerformClick();
-            _Flag = false;
+            _isPerformingClick = false;
             return check;
         }
     }

@@ -7,7 +7,7 @@ namespace ElraTia.Includes.Classes
 {
     public class Config
     {
-        public static float MininimumVideoSize
+        public static float MinimumVideoSize
         {
             // Fixed threshold compared against video size; changing it shifts which recordings
             // count as too small.

@@ -7,6 +7,6 @@ namespace ElraTia.Services.Interfaces
     /// </summary>
     public interface IUserService
     {
-        Tuple<bool, string> ValidateLogin(string username, string magicWord);
+        Tuple<bool, string> ValidateLogin(string username, string password);
     }
 }
