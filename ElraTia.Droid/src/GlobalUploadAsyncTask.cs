@@ -26,8 +26,8 @@ namespace ElraTia.Droid
         public static IList<UploadVideoAsyncTask> CurrentUploads = new List<UploadVideoAsyncTask>();
         static UploadVideoAsyncTask _currentlyRunningTask;
         // Resolved on first use: App.Container exists only once OnCreate has run App.Initialize.
-        static readonly Lazy<UploadGateway> _uploadGateway = new Lazy<UploadGateway>(() => App.Container.Resolve<UploadGateway>() as UploadGateway);
-        static readonly Lazy<DeviceService> _deviceService = new Lazy<DeviceService>(() => App.Container.Resolve<DeviceService>() as DeviceService);
+        static readonly Lazy<UploadGateway> _uploadGateway = new Lazy<UploadGateway>(() => App.Container.Resolve<UploadGateway>());
+        static readonly Lazy<DeviceService> _deviceService = new Lazy<DeviceService>(() => App.Container.Resolve<DeviceService>());
         static UploadGateway UploadGateway => _uploadGateway.Value;
         static DeviceService DeviceService => _deviceService.Value;
 
@@ -125,7 +125,7 @@ namespace ElraTia.Droid
                 
                 if (task == null && _currentlyRunningTask == null)
                 {
-                    var newTask = new UploadVideoAsyncTask(App.Container.Resolve<TusClient>() as TusClient, 
+                    var newTask = new UploadVideoAsyncTask(App.Container.Resolve<TusClient>(), 
                         DeviceService, upload, UploadGateway);
                     CurrentUploads.Add(newTask);
                     _currentlyRunningTask = newTask;

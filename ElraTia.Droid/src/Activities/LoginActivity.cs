@@ -178,7 +178,7 @@ namespace ElraTia.Droid.Activities
                 App.Token = loginDto.Token;
                 // This screen only signs in user type 1; the coworker screen is a separate
                 // activity.
-                App.UserTypeId = 1;
+                App.UserTypeId = (int)ElraTia.Enums.EnumUserTypeId.Ambassador;
 
                 AppCenter.SetUserId(loginDto.UserId.ToString());
                 AppCenter.SetCustomProperties(new CustomProperties().Set("UserName", loginDto.Username));

@@ -13,7 +13,7 @@ namespace ElraTia.Droid.Helpers
             // returns to the member login; any other type returns to the co-worker login.
             Analytics.TrackEvent("Log Out User");
 
-            var isMember = App.UserTypeId == 1;
+            var isMember = App.UserTypeId == (int)ElraTia.Enums.EnumUserTypeId.Ambassador;
 
             App.BranchId = 0;
             App.CategoryId = 0;

@@ -111,7 +111,7 @@ namespace ElraTia.Droid.Services
                 // The view is resized only when the chosen preview ratio differs from the view
                 // ratio by more than 0.1. For example, a 1080x1920 view against a 1280x720 preview
                 // gives 0.56 against 1.78, so the view takes 1280x720.
-                if (Math.Abs((double)previewSize.Width / (double)previewSize.Height - (double)_width / _height) > 0.1)
+                if (Math.Abs((double)previewSize.Width / previewSize.Height - (double)_width / _height) > 0.1)
                 {
                     if (_width != previewSize.Width)
                         layoutParameters.Width = previewSize.Width;

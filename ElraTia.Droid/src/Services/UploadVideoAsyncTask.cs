@@ -131,7 +131,7 @@ namespace ElraTia.Droid.Services
                 // percentage, and each callback writes to the database.
                 _client.Uploading += ((int transferred, int total) =>
                 {
-                    float percent = (float)Math.Floor((double)transferred * 100.0 / (double)total);
+                    float percent = (float)Math.Floor(transferred * 100.0 / total);
                     _upload.PercentageUploaded = percent;
                     _upload.Status = EnumUploadStatus.UploadInProgress;
                     _uploadGateway.Update(_upload, Database.Connection);
@@ -256,7 +256,7 @@ namespace ElraTia.Droid.Services
             NotificationManager = (NotificationManager)Application.Context.GetSystemService(Android.Content.Context.NotificationService);
             // Notification channels exist from API 26, and Android requires a channel there before
             // it will show a notification.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 string CHANNEL_ID = "YOUR_CHANNEL_ID";
                 NotificationChannel channel = new NotificationChannel(CHANNEL_ID,

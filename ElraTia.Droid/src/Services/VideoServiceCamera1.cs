@@ -129,7 +129,7 @@ namespace ElraTia.Droid.Services
             {
                 var previewSize = GetOptimalSize(parameters.SupportedPreviewSizes);
                 var layoutParameters = _textureView.LayoutParameters;
-                if (Math.Abs((double)previewSize.Width / (double)previewSize.Height - (double)_width / _height) > 0.1)
+                if (Math.Abs((double)previewSize.Width / previewSize.Height - (double)_width / _height) > 0.1)
                 {
                     if (_width != previewSize.Width)
                         layoutParameters.Width = previewSize.Width;

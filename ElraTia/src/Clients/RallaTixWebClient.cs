@@ -125,8 +125,7 @@ namespace ElraTia.Clients
                 else
                 {
                     // Questions are plain strings in server order.
-                    var questions = JsonConvert.DeserializeObject<List<string>>(wsJsonDto.JsonString);
-                    getQuestionsForVideoCategoryDto.Questions = questions;
+                    getQuestionsForVideoCategoryDto.Questions = JsonConvert.DeserializeObject<List<string>>(wsJsonDto.JsonString);
                 }
                 callback(getQuestionsForVideoCategoryDto);
             });

@@ -101,7 +101,7 @@ namespace ElraTia.Droid.Customs.Views
 
                 // The animated SetProgress overload needs API 24 or later; older devices get the
                 // plain assignment.
-                if ((int)Build.VERSION.SdkInt >= 24)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
                 {
                     progressBar.SetProgress((int)_pendingVideosList[position].PercentageUploaded, true);
                 }

@@ -88,7 +88,7 @@ namespace ElraTia.Droid.Customs.Views
             var path = new Path();
             // Start angle 270 is the top of the circle; the wedge is inset 17.5 px from each edge
             // of the clip bounds.
-            path.AddArc((float)canvas.ClipBounds.Left + 17.5f, (float)canvas.ClipBounds.Top + 17.5f, (float)canvas.ClipBounds.Right - 17.5f, (float)canvas.ClipBounds.Bottom - 17.5f, 270, endAngle);
+            path.AddArc(canvas.ClipBounds.Left + 17.5f, canvas.ClipBounds.Top + 17.5f, canvas.ClipBounds.Right - 17.5f, canvas.ClipBounds.Bottom - 17.5f, 270, endAngle);
             path.LineTo(canvas.ClipBounds.CenterX(), canvas.ClipBounds.CenterY());
             path.Close();
             canvas.DrawPath(path, paint);
